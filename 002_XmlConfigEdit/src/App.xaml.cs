@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace XmlConfigEdit
+{
+    /// <summary>
+    /// Application
+    /// </summary>
+    public class App : Application
+    {
+    }
+}

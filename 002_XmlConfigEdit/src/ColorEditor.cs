@@ -1,0 +1,41 @@
+using System.Windows.Controls;
+
+namespace XmlConfigEdit
+{
+    /// <summary>
+    /// Interaction logic for ColorEditor.xaml
+    /// </summary>
+    public partial class ColorEditor : BaseEditor
+    {
+        /// <summary>
+        /// Hides the base Text; callers holding a BaseEditor reference reach the base member, not
+        /// this one.
+        /// </summary>
+        new public string Text
+        {
+            get { return colorBox.SelectedValue.ToString(); }
+            set { colorBox.SelectedValue = value; }
+        }
+
+        public override void ResetToDefault(string value)
+        {
+            Text = value;
+        }
+
+        public ColorEditor()
+        {
+            InitializeComponent();
+            // set control to monitor key pressed event 
+            editorControl = colorBox;
+        }
+
+        private void choiceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Guards against a cleared selection, which would otherwise throw on ToString.
+            if (colorBox.SelectedValue != null)
+            {
+                DataChanged(e, colorBox.SelectedValue.ToString() );
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace KaraokeShell
+{
+    public class Scraper
+    {
+        public string scraperName;
+        public string scraperPath;
+    }
+}
