@@ -316,15 +316,15 @@ namespace CDGPlayer
             byte intPresetColor = (byte)(cdgPacket.commandData[0] & 0x0f);
             byte intBorderColor = (byte)(cdgPacket.commandData[1] & 0x0f);
             // The row field 0 to 31 and column field 0 to 63 are scaled to pixels. Only blocks
-            // starting at y ≤ 192 and x ≤ 288 pass the checks below.
+            // starting at y ≤ 204 and x ≤ 294, all inside the area, pass the checks below.
             int intRow = (cdgPacket.commandData[2] & 0x1f) * CDG_BLOCK_HEIGHT;
             int intColumn = (cdgPacket.commandData[3] & 0x3f) * CDG_BLOCK_WIDTH;
 
-            if ((intColumn + CDG_BLOCK_WIDTH) >= CDG_AREA_WIDTH)
+            if ((intColumn + CDG_BLOCK_WIDTH) > CDG_AREA_WIDTH)
             {
                 return;
             }
-            if ((intRow + CDG_BLOCK_HEIGHT) >= CDG_AREA_HEIGHT)
+            if ((intRow + CDG_BLOCK_HEIGHT) > CDG_AREA_HEIGHT)
             {
                 return;
             }
