@@ -5,7 +5,7 @@ namespace XmlConfigEdit
     /// <summary>
     /// Application
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
     }
 }
