@@ -27,6 +27,9 @@ namespace XmlConfigEdit
             InitializeComponent();
             // set control to monitor key pressed event 
             editorControl = colorBox;
+            // The items are the names of the WPF named colours, e.g. "Red".
+            foreach (var color in typeof(System.Windows.Media.Colors).GetProperties())
+                colorBox.Items.Add(color.Name);
         }
 
         private void choiceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -26,6 +26,9 @@ namespace XmlConfigEdit
             InitializeComponent();
             // set control to monitor key pressed event 
             editorControl = fontBox;
+            // The items are the family names of the installed fonts, e.g. "Arial".
+            foreach (var family in System.Windows.Media.Fonts.SystemFontFamilies)
+                fontBox.Items.Add(family.Source);
         }
 
         private void fontBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -23,9 +23,9 @@ namespace XmlConfigEdit
         {
             get
             {
-                // Each edited line becomes one element, e.g. "a\r\nb\r\n" gives "a,b," with the
-                // default delimiter.
-                return textBox.Text.Replace("\r\n", listDelimiter);
+                // Each edited line becomes one element, e.g. "a\r\nb\r\n" gives "a,b" with the
+                // default delimiter; the line break after the last line adds no empty element.
+                return textBox.Text.TrimEnd('\r', '\n').Replace("\r\n", listDelimiter);
             }
             set
             {
@@ -49,8 +49,8 @@ namespace XmlConfigEdit
 
         private void textBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Reports the raw multi-line text, not the delimited form returned by Text.
-            DataChanged(e, textBox.Text);
+            // Reports the delimited form returned by Text, not the raw multi-line text.
+            DataChanged(e, Text);
         }
 
         public override void ResetToDefault(string value)

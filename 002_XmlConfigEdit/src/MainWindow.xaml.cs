@@ -76,16 +76,16 @@ namespace XmlConfigEdit
                 return;
             }
 
-            // Theme and accent are read only when both are given, and nothing is applied to the
-            // window here.
+            // Theme and accent are applied only when both are given. An unknown name is logged and
+            // the default style is kept.
             if (!string.IsNullOrWhiteSpace(accentColor) && !string.IsNullOrWhiteSpace(themeName))
             {
                 try
                 {
 
-                    string theme = args[3];
-                    string accent = args[4];
-
+                    AppTheme theme = ThemeManager.GetAppTheme(themeName);
+                    Accent accent = ThemeManager.GetAccent(accentColor);
+                    ThemeManager.ChangeAppStyle(Application.Current, accent, theme);
                 }
                 catch (Exception ex)
                 {
@@ -369,8 +369,8 @@ namespace XmlConfigEdit
 
                 if (ctrl != null)
                 {
-                    // Each editor binds to itself, so its XAML bindings resolve against its own
-                    // properties.
+                    // Each editor binds to itself, so bindings resolve against its own properties.
+                    // Its label is shown as the header of the box it is added in below.
                     ctrl.DataContext = ctrl;
                     ctrl.HorizontalAlignment = HorizontalAlignment.Stretch;
                     ctrl.paramDesc = Utils.GetAttribute(subNode,"Description");
@@ -407,7 +407,7 @@ namespace XmlConfigEdit
                     ctrl.mainWindow = this;
                     ctrl.Margin = new Thickness(10);
                     uiXML.Add(ctrl);
-                    panel.Children.Add(ctrl);
+                    panel.Children.Add(new GroupBox { Header = ctrl.controlLabel, Content = ctrl });
 
                  }
             }

@@ -68,7 +68,7 @@ namespace XmlConfigEdit
 
         private void sliderControl_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            // Slider values are doubles; the stored value truncates, e.g. 4.7 becomes 4.
+            // The slider snaps to whole ticks (RangeEditor.xaml), so its value converts as a long.
             DataChanged(e, sliderControl.Value.ToString());
             textBox.Text = sliderControl.Value.ToString();
             rangeVal = (long)sliderControl.Value;

@@ -82,21 +82,17 @@ namespace XmlConfigEdit
                 return;
             }
 
-            xmlConfigNodes node = (xmlConfigNodes)Tag;
-            if (node == null)
-                return;
-
             // allow empty string (backspace)
             if (!string.IsNullOrWhiteSpace( textBox.Text))
             {
                 long newVal = 0;
                 // convert to a long
                 try { newVal = Convert.ToInt64(textBox.Text); }
-                catch { textBox.Text = node.newVal; e.Handled = true; return; }
+                catch { textBox.Text = this.newVal; e.Handled = true; return; }
 
                 // check range
                 if (newVal < rangeMin || (!isInfinite && newVal > rangeMax))
-                { textBox.Text = node.newVal; e.Handled = true; return; }
+                { textBox.Text = this.newVal; e.Handled = true; return; }
             }
             // successfully changed value
             DataChanged(e, textBox.Text);

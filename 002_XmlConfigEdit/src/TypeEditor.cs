@@ -28,7 +28,9 @@ namespace XmlConfigEdit
         {
             controlEditor = editor;
             txtName.Text = controlEditor.nodeName;
-            // Setting the text can raise SelectionChanged and build the matching type panel.
+            // The selection is cleared first, so setting the text always raises SelectionChanged
+            // and builds the type panel for this editor, even when the type is the same as before.
+            cbTypes.SelectedIndex = -1;
             cbTypes.Text = controlEditor.paramType;
             txtDescription.Text = controlEditor.paramDesc;
         }

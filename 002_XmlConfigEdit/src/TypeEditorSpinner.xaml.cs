@@ -16,9 +16,10 @@ namespace XmlConfigEdit
         {
             InitializeComponent();
 
-            // A missing attribute gives empty text, which fails validation.
+            // A missing Min or Max gives empty text, which fails validation.
             this.txtMin.Text = Utils.GetAttribute(this.baseEditor.xmlNode, "Min");
             this.txtMax.Text = Utils.GetAttribute(this.baseEditor.xmlNode, "Max");
+            this.txtStep.Text = Utils.GetAttribute(this.baseEditor.xmlNode, "Step");
         }
 
         #region Base overrides
@@ -62,6 +63,7 @@ namespace XmlConfigEdit
             // Text is written as entered, not the parsed numbers.
             Utils.SetAttribute(this.baseEditor.xmlNode, "Min", this.txtMin.Text);
             Utils.SetAttribute(this.baseEditor.xmlNode, "Max", this.txtMax.Text);
+            Utils.SetAttribute(this.baseEditor.xmlNode, "Step", this.txtStep.Text);
         }
         #endregion
     }
