@@ -64,6 +64,8 @@ namespace KaraokeShell
                 logWriter = new LogWriter(false);
                 OSDlls.ApplyOSDlls();
                 configLibrary = new ConfigLibrary();
+                // The saved transliteration overrides apply from start, not only after the dialog's OK.
+                { var overrides = new TransliterateOverride(); overrides.LoadOverrideTable(); overrides.UpdateCustomDictionary(); }
                 libraries = new Libraries();
                 return;
             }

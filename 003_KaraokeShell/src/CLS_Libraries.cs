@@ -168,6 +168,10 @@ namespace KaraokeShell
         {
             if (!fileName.IsEmpty())
             {
+                // A URL (MediaType "URL") is handed to the player as it is.
+                if (fileName.IndexOf("://") > 0)
+                    return fileName;
+
                 // A leading backslash is trimmed first because Path.Combine returns a rooted
                 // second part as is and drops PathOnly. Example: "\a.mp3" becomes
                 // PathOnly\Files\a.mp3.

@@ -146,13 +146,14 @@ namespace KaraokeShell
             return rst;
         }
         /// <summary>
-        /// Always returns true, so failures show only in the log. entityPath is used only in log
-        /// text. Lyrics are stored only after a successful run outside test mode.
+        /// Returns whether the downloader run succeeded. entityPath is used only in log text.
+        /// Lyrics are stored only after a successful run outside test mode.
         /// </summary>
         public bool DownloadLyrics(Int64 entityKey, String entityPath, string artistName, string songName)
         {
             App.logWriter.WriteLog(String.Format("Downloading {0} ... ", entityPath));
-            if (ExecDownloader(artistName, songName))
+            bool rst = ExecDownloader(artistName, songName);
+            if (rst)
             {
                 if (!isTestMode)
                 {
@@ -161,7 +162,7 @@ namespace KaraokeShell
                 App.logWriter.WriteLog("Downloaded!");
             }
 
-            return true;
+            return rst;
         }
     }
 }

@@ -1087,7 +1087,11 @@ namespace KaraokeShell
                 sql = $@"INSERT INTO Wiki (EntityKey, Lyrics)
                                            VALUES({entityKey}, '{EscapeSQLData(resultLyric)}')";
             }
-            return ExecuteData(sql);
+            // Keeps Entity.HasLyrics in step with the lyrics, as WikiVM.Update does, for the lyrics badge.
+            SQLiteCommand hasLyricsCommand = new SQLiteCommand("UPDATE Entity SET HasLyrics = @HasLyrics WHERE EntityKey = @EntityKey", sqConnection);
+            hasLyricsCommand.Parameters.AddWithValue("@HasLyrics", resultLyric.IsEmpty() ? 0 : 1);
+            hasLyricsCommand.Parameters.AddWithValue("@EntityKey", entityKey);
+            return ExecuteData(sql) && hasLyricsCommand.ExecuteNonQuery() >= 0;
         }
     }
 }

@@ -69,7 +69,7 @@ namespace KaraokeShell
 						
 						// The stored address is resolved to a real path before testing whether it
 						// exists.
-						libEntity.Address = App.config.GetLibraryFilePath(libEntity.Address);
+						libEntity.Address = App.selectedLibrary.GetLibraryFilePath(libEntity.Address);
 						
 						// Only entities whose media type contains "FILE", in any case, are
 						// checked; others never count as missing.

@@ -21,7 +21,7 @@ namespace KaraokeShell
 		
 		/// <summary>
 		/// Copies each existing media file into the library folder matching its place in the tree
-		/// and points the entity at the LIBRARY:\ path.
+		/// and points the entity at its path relative to the library's Files folder.
 		/// </summary>
 		private long CollectLibraryFiles(long parentKey=0, string libPath="")
 		{
@@ -73,11 +73,11 @@ namespace KaraokeShell
 							
 							if(libEntity.mediaType.IndexOf("FILE", StringComparison.OrdinalIgnoreCase) > -1)
 							{
-								libEntity.Address = App.config.GetLibraryFilePath(libEntity.Address);
+								libEntity.Address = App.selectedLibrary.GetLibraryFilePath(libEntity.Address);
 								
 								if(File.Exists(libEntity.Address))
 								{
-									string destLibFilePath = Path.Combine(App.selectedLibrary.PathOnly, libPath.TrimStart(new Char[]{'\\'}));
+									string destLibFilePath = Path.Combine(App.selectedLibrary.PathOnly, "Files", libPath.TrimStart(new Char[]{'\\'}));
 				
 									string origFilePath = Path.GetDirectoryName(libEntity.Address);
 									
@@ -101,7 +101,7 @@ namespace KaraokeShell
 										
 										collectedFileCount++;
 										
-										destFilePath = string.Format(@"LIBRARY:\{0}\{1}", libPath, Path.GetFileName(libEntity.Address));
+										destFilePath = App.selectedLibrary.GetLibraryRelativePath(destFilePath);
 										
 										mediaLibrary.ExecuteData(
 											string.Format("UPDATE Entity SET Address = '{1}' WHERE EntityKey = {0}"

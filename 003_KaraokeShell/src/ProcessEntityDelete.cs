@@ -83,9 +83,7 @@ namespace KaraokeShell
 						
 						if(deleteMode == 1)
 						{
-							// The path is built by plain concatenation, so PathOnly must end with
-							// a separator.
-							string folderOrgPath =  App.selectedLibrary.PathOnly + libPath.TrimStart(new Char[]{'\\'}) + @"\" + libEntity.Name;
+							string folderOrgPath =  Path.Combine(App.selectedLibrary.PathOnly, "Files", libPath.TrimStart(new Char[]{'\\'}), libEntity.Name);
 							
 							if(Directory.Exists(folderOrgPath))
 							{
@@ -103,7 +101,7 @@ namespace KaraokeShell
 					}
 					else if(libEntity.mediaType == "File") {
 						try {
-							libEntity.Address = App.config.GetLibraryFilePath(libEntity.Address);
+							libEntity.Address = App.selectedLibrary.GetLibraryFilePath(libEntity.Address);
 							
 							switch(deleteMode) {
 								

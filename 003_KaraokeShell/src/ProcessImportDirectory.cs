@@ -52,8 +52,6 @@ namespace KaraokeShell
 					return false;
 				}
 				
-				libraryPath = libraryPath.TrimStart(new Char[]{'\\'});
-				
 				logWriter.WriteLog(string.Format("Importing from path - {0}", importPath));			
 				
 				if(importSubFolders==true)
@@ -74,13 +72,12 @@ namespace KaraokeShell
 						if(copyFolders==true)
 						{
 							subLibPath = libraryPath + @"\" + libPath;
-							subLibPath = subLibPath.TrimStart(new Char[]{'\\'});
 							
 							if(copyToLib == true) {
 								importFilePath = Path.Combine(
 									App.selectedLibrary.PathOnly, 
 									@"Files" ,
-									subLibPath
+									subLibPath.TrimStart(new Char[]{'\\'})
 								);
 							}
 							
@@ -158,7 +155,7 @@ namespace KaraokeShell
 								string libFileDir = Path.Combine(
 									App.selectedLibrary.PathOnly, 
 									@"Files" ,
-									libraryPath
+									libraryPath.TrimStart(new Char[]{'\\'})
 								);
 								
 								if(!Directory.Exists(libFileDir)) {
@@ -182,8 +179,14 @@ namespace KaraokeShell
 								}
 							}
 							
-							// The duplicate check runs on the source path, before it is switched
-							// to the library-relative path.
+							if(copyToLib==true) {
+								// Copied files are stored with a path relative to the library.
+								importFilePath = Path.Combine(
+									libraryPath.TrimStart(new Char[]{'\\'}), 
+									importFileName
+								);
+							}
+							
 							if(duplicateFilter==true && mediaLibrary.GetCount(string.Format("SELECT count(*) FROM Entity WHERE Address='{0}'", mediaLibrary.EscapeSQLData(importFilePath))) > 0 ) {
 								
 								logWriter.WriteLog(string.Format("\t SKIPPED : Media exists in library : {0}", importFilePath));
@@ -194,19 +197,11 @@ namespace KaraokeShell
 								
 								logWriter.WriteLog(string.Format("\t IMPORTED : - {0}", importFileName));
 							
-								if(copyToLib==true) {
-									// Copied files are stored with a path relative to the library.
-									importFilePath = Path.Combine(
-										libraryPath, 
-										importFileName
-									);
-								}
-							
 								if(!isTestMode) {
 									
 									var mediaEntity = new MediaEntityVM {
 										parentKey = parentKey , mediaName = importFileNameNoExt, artistName = artistName
-										, mediaPath = importFilePath,	entityType = 1, mediaType = importFileExt
+										, mediaPath = importFilePath,	entityType = 1, mediaType = "File"
 										, libraryPath = libraryPath
 										, mediaPlayer = this.playerID
 										, playerParams = this.playerParams

@@ -15,11 +15,11 @@ namespace KaraokeShell
         {
             // clear 
             this.Clear();
-            // Rows are read through the shared reader of App.mediaLibrary, so each vm.Read() takes
+            // Rows are read through the shared reader of App.configLibrary, so each vm.Read() takes
             // its fields from the current row.
-            if (App.mediaLibrary.SelectData("SELECT * FROM TransliterateOverride ORDER BY GroupName, OrigLetter"))
+            if (App.configLibrary.SelectData("SELECT * FROM TransliterateOverride ORDER BY GroupName, OrigLetter"))
             {
-                while (App.mediaLibrary.sqReader.Read())
+                while (App.configLibrary.sqReader.Read())
                 {
                     var vm = new TransliterateVM();
                     vm.Read();
@@ -34,7 +34,7 @@ namespace KaraokeShell
         public void SaveOverrideTable()
         {
             // remove all old entries first
-            App.mediaLibrary.ExecuteData("DELETE FROM TransliterateOverride");
+            App.configLibrary.ExecuteData("DELETE FROM TransliterateOverride");
 
             // The table is emptied and rewritten as a whole, so the saved rows always match this
             // collection. Entries with no original letter are skipped.
@@ -42,7 +42,7 @@ namespace KaraokeShell
             {
                 if (!vm.OrigLetter.IsEmpty())
                 {
-                    App.mediaLibrary.SelectData("INSERT INTO TransliterateOverride (GroupName, OrigLetter, TransLetter) VALUES ('{0}', '{1}', '{2}')"
+                    App.configLibrary.SelectData("INSERT INTO TransliterateOverride (GroupName, OrigLetter, TransLetter) VALUES ('{0}', '{1}', '{2}')"
                     .FormatWith(EscapeSql(vm.Group), EscapeSql(vm.OrigLetter), EscapeSql(vm.TransLetter)));
                 }
             }

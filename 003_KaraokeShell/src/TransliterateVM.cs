@@ -41,13 +41,13 @@ namespace KaraokeShell
         }
 
         /// <summary>
-        /// Expects the media library reader to be positioned on a TransliterateOverride row.
+        /// Expects the config library reader to be positioned on a TransliterateOverride row.
         /// </summary>
         public void Read()
         {
-            Group = App.mediaLibrary.GetString("GroupName");
-            OrigLetter = App.mediaLibrary.GetString("OrigLetter");
-            TransLetter = App.mediaLibrary.GetString("TransLetter");
+            Group = App.configLibrary.GetString("GroupName");
+            OrigLetter = App.configLibrary.GetString("OrigLetter");
+            TransLetter = App.configLibrary.GetString("TransLetter");
         }
 
         public void Update()

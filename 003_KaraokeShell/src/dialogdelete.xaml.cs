@@ -128,7 +128,7 @@ namespace KaraokeShell
                 listViewItem = (MediaEntityVM)selectedItems[0];
                 if (App.mediaLibrary.GetEntity(listViewItem.parentKey, true))
                 {
-                    processEntity.libInitPath = App.mediaLibrary.GetLibraryPath(listViewItem.parentKey, false);
+                    processEntity.libInitPath = App.mediaLibrary.GetLibraryPath(listViewItem.parentKey, true);
 
                     for (int i = 0; i < selectedItems.Count; i++)
                     {
