@@ -65,7 +65,9 @@ namespace KaraokeShell
                 OSDlls.ApplyOSDlls();
                 configLibrary = new ConfigLibrary();
                 // The saved transliteration overrides apply from start, not only after the dialog's OK.
-                { var overrides = new TransliterateOverride(); overrides.LoadOverrideTable(); overrides.UpdateCustomDictionary(); }
+                TransliterateOverride transliterateOverride = new TransliterateOverride();
+                transliterateOverride.LoadOverrideTable();
+                transliterateOverride.UpdateCustomDictionary();
                 libraries = new Libraries();
                 return;
             }
