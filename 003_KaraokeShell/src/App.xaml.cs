@@ -64,7 +64,18 @@ namespace KaraokeShell
                 logWriter = new LogWriter(false);
                 OSDlls.ApplyOSDlls();
                 configLibrary = new ConfigLibrary();
+                // The licence is applied before the libraries are read, so its library count holds.
+                config.tulhuur = configLibrary.TulhuurAvah();
+                config.LoadReleaseConfig();
                 libraries = new Libraries();
+                // The queue and players work on the library the editor used last, else the first one.
+                if (libraries.Count > 0)
+                {
+                    selectedLibrary = libraries.GetLibrary(config.GetConfigInt("//LibraryEditor/LastLibrary"));
+                    if (selectedLibrary == libraries.EmptyLibrary)
+                    { selectedLibrary = libraries[0]; }
+                    mediaLibrary = selectedLibrary.mediaLibrary;
+                }
                 return;
             }
             Current.Shutdown();
@@ -91,9 +102,6 @@ namespace KaraokeShell
 
                 if (participants == null)
                 { participants = new Participants(); }
-
-                config.tulhuur = configLibrary.TulhuurAvah();
-                config.LoadReleaseConfig();
 
                 webRequest = new WebRequest();
                 webRequest.StartServer();

@@ -29,7 +29,8 @@ namespace KaraokeShell
         {
             lock(App.lockQueue)
             {
-                if (!App.mediaLibrary.GetEntity(id)) return false;
+                MediaLibrary mediaLibrary = App.libraries.GetLibrary(libraryKey).mediaLibrary;
+                if (!mediaLibrary.GetEntity(id)) return false;
                 Participant singer = App.participants.GetParticipant(ipAddress);
 
                 singer.queueRequests++;
@@ -40,7 +41,7 @@ namespace KaraokeShell
                 entity.entityKey = id;
                 entity.singer = singer;
                 entity.qStatus = (int)Enums.QueueStatus.Queued;
-                entity.entity.Read(App.libraries.GetLibrary(libraryKey).mediaLibrary);
+                entity.entity.Read(mediaLibrary);
 
                 if (App.config.queueSize == 1)
                 {
