@@ -40,6 +40,11 @@ namespace KaraokeShell
         public WikiVM mediaWiki { get; set; }
         public ObservableCollection<RelatedFileInfo> relatedFileInfo { get; set; }
         private string errorMsg = string.Empty;
+        /// <summary>
+        /// mediaPath as stored when the dialog opened. txtFilePath is bound to mediaEntity.mediaPath,
+        /// so the import test in btnOk_Click compares the typed path with this.
+        /// </summary>
+        private string storedMediaPath = string.Empty;
 
         /// <summary>
         /// parentKey is used only when adding, that is when the copied entity has no positive
@@ -53,6 +58,7 @@ namespace KaraokeShell
 
             if (selectedMedia != null)
             { selectedMedia.CopyTo(mediaEntity); }
+            storedMediaPath = mediaEntity.mediaPath;
 
             // The bound properties are created before InitializeComponent so the self-bound XAML
             // finds non-null sources when it loads.
@@ -68,6 +74,7 @@ namespace KaraokeShell
                 Title = string.Format("{0} - {1}", App.GetResource("DIALOG_MEDIA_CAPTIONEDIT"), mediaEntity.mediaName);
                 PopulateFileInfo(mediaEntity.mediaPath);
                 mediaWiki.Read(mediaEntity.entityKey);
+                ucPlayerBG.Init(mediaEntity.entityKey);
                 cntImage.SetImage(mediaEntity.entityImagePath);
             }
             else
@@ -89,6 +96,7 @@ namespace KaraokeShell
             // Cleared after setup so that OK writes only when a later change sets these flags.
             mediaEntity.isModified = false;
             mediaWiki.isModified = false;
+            ucPlayerBG.playerParams.isModified = false;
 
             //Set the DataContext of the wiki control to the window itself
             ucWiki1.DataContext = this;
@@ -216,21 +224,35 @@ namespace KaraokeShell
 
                 if (cbImport2Lib.IsChecked == true)
                 {
-                    // Copies only local files whose path differs from the stored mediaPath.
-                    if ((txtFilePath.Text != mediaEntity.mediaPath) && (mediaEntity.mediaType == "File"))
+                    // Copies only local files whose path differs from the mediaPath stored when
+                    // the dialog opened.
+                    if ((txtFilePath.Text != storedMediaPath) && (mediaEntity.mediaType == "File"))
                     {
                         mediaEntity.CopyToLibrary(txtFilePath.Text);
                     }
                 }
 
+                // CheckValidity has filled cntPlayer's fields; the name is stored, as Read looks
+                // the player up by name.
+                mediaEntity.mediaPlayer = cntPlayer.playerName;
+                mediaEntity.playerParams = cntPlayer.playerParams;
+
                 if (mediaEntity.isModified)
                 { mediaEntity.Update(); }
 
+                // A new entity gets its key only in Update above, so the wiki and background rows
+                // take it from there.
                 if (mediaWiki.isModified)
-                { mediaWiki.Update(); }
+                {
+                    mediaWiki.EntityKey = mediaEntity.entityKey;
+                    mediaWiki.Update();
+                }
 
                 if (ucPlayerBG.IsModified())
-                { ucPlayerBG.Update(); }
+                {
+                    ucPlayerBG.playerParams.EntityKey = mediaEntity.entityKey;
+                    ucPlayerBG.Update();
+                }
 
                 // Runs after Update, so it uses the entityKey the entity has at that point to name
                 // the stored image.

@@ -39,6 +39,8 @@ namespace KaraokeShell
                 // Fills the artist list with each distinct artist name in the selection.
                 if (!cbArtistName.Items.Contains(selectedEntity.artistName)) cbArtistName.Items.Add(selectedEntity.artistName);
             }
+
+            cntPlayer.InitPlayer(selectedEntity);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -49,6 +51,9 @@ namespace KaraokeShell
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
+            // Fills cntPlayer's playerID and playerParams from the form, as DialogMedia does.
+            if (cbPlayer.IsChecked == true && !cntPlayer.CheckValidity()) return;
+
             string fileName = string.Empty;
             if (cbImageChange.IsChecked == true && cntImage.imageChanged)
             {
@@ -75,6 +80,10 @@ namespace KaraokeShell
                     {
                         selectedEntity.mediaPlayer = cntPlayer.playerID;
                         selectedEntity.playerParams = cntPlayer.playerParams;
+                    }
+
+                    if (cbNameChange.IsChecked == true || cbPlayer.IsChecked == true)
+                    {
                         selectedEntity.Update();
                     }
 
@@ -87,7 +96,7 @@ namespace KaraokeShell
 
             }
 
-            this.DialogResult = false;
+            this.DialogResult = true;
             this.Close();
         }
     }

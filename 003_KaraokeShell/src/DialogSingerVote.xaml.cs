@@ -293,7 +293,7 @@ namespace KaraokeShell
                 Storyboard sb = (Storyboard)this.FindResource("DataGridFadeOut");
                 if (sb != null)
                 {
-                    sb.Begin();
+                    sb.Begin(this);
                 }
                 if (finalSound)
                 {

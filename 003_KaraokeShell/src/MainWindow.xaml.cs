@@ -3,6 +3,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Security.AccessControl;
+using System.Reflection;
 
 namespace KaraokeShell
 {
@@ -27,6 +28,10 @@ namespace KaraokeShell
         private void Window_Loaded_1(object sender, RoutedEventArgs e)
         {
             txtProdName.Text = "Karaoke Shell";
+            txtProdDesc.Text = "TELVEVEX Software. (c) 2013-2015 v" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            // txtConnectMessage is bound to Configuration.ConnectMessage; under it goes the address
+            // phones open to reach the web remote.
+            txtConnectDesc.Text = App.config.BuildURL("");
 
             // The configured colour string goes through ColorConverter, so a name like "White" or
             // a hex value like "#FFFFFFFF" works; an unparsable value throws and stops the window

@@ -114,6 +114,8 @@ namespace KaraokeShell
 
             if (mediaWiki.isModified)
             {
+                // A new folder gets its key only in Update above.
+                mediaWiki.EntityKey = mediaEntity.entityKey;
                 mediaWiki.Update();
             } 
             

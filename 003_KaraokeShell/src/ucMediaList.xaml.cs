@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -49,6 +50,18 @@ namespace KaraokeShell
 
             // An empty string is the fallback when no page count has been saved.
             cbPageCount.Text = App.config.GetConfig("/Configuration/LibraryEditor/PageCount", "");
+
+            // Restores what SaveSettings stored, keyed by header text; a column with no saved
+            // setting keeps its XAML width and place. Moving the columns in saved order, each to
+            // its position, rebuilds that order.
+            GridViewColumnCollection gridViewColumnCollection = (lwMediaList.View as GridView).Columns;
+            List<GridViewColumn> savedOrder = gridViewColumnCollection.OrderBy(column =>
+                Convert.ToInt32(App.config.GetSetting(string.Format("MediaList.{0}", column.Header.ToString()), "Index", gridViewColumnCollection.IndexOf(column).ToString()))).ToList();
+            for (int index = 0; index < savedOrder.Count; index++)
+            {
+                savedOrder[index].Width = Convert.ToDouble(App.config.GetSetting(string.Format("MediaList.{0}", savedOrder[index].Header.ToString()), "Width", savedOrder[index].Width.ToString()));
+                gridViewColumnCollection.Move(gridViewColumnCollection.IndexOf(savedOrder[index]), index);
+            }
         }
 
         #endregion

@@ -68,7 +68,7 @@ namespace KaraokeShell
                 playerParams.BGImage = cntBGImage.CopyToLibrary("playerbg", App.mediaLibrary.Library, entityKey, false);
                 playerParams.isModified = true;
             }
-
+            playerParams.Update();
         }
         private void btnVideoFileSelect_Click(object sender, RoutedEventArgs e)
         {
