@@ -16,19 +16,19 @@ namespace KaraokeShell.Tests
     [Collection("WorkingFolder")]
     public sealed class ScraperJobTests : IDisposable
     {
-        readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+        readonly IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
         readonly Server server = new Server(0);
         readonly WorkingFolder folder = new WorkingFolder();
         string output;
 
         public ScraperJobTests()
         {
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+            System.Net.WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
         }
 
         public void Dispose()
         {
-            WebRequest.DefaultWebProxy = proxy;
+            System.Net.WebRequest.DefaultWebProxy = proxy;
             server.Dispose();
             folder.Dispose();
         }

@@ -1,4 +1,3 @@
-using ConfigEdit;
 using KaraokeShell.DLLS;
 using MahApps.Metro;
 using System;
@@ -155,7 +154,7 @@ namespace KaraokeShell
             // With no libraries the wizard always starts, whatever arguments were given.
             if (libraries.Count < 1)
             {
-                StartupUri = new Uri(@"Wizard\DialogWizard.xaml", UriKind.Relative);
+                StartupUri = new Uri(@"dialogwizard.xaml", UriKind.Relative);
                 return;
             }
 
@@ -187,7 +186,8 @@ namespace KaraokeShell
             }
             else if (e.Args.Length >= 1 && e.Args[0] == "-player")
             {
-                StartupUri = new Uri(@"Players\DialogPlayer.xaml", UriKind.Relative);
+                LoadObjects(null);
+                StartupUri = new Uri(@"DialogPlayer.xaml", UriKind.Relative);
             }
             else if (e.Args.Length >= 1 && e.Args[0] == "-upgrade")
             {

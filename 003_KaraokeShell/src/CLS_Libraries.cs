@@ -12,7 +12,7 @@ using System.Data.SQLite;
 
 namespace KaraokeShell
 {
-    public class LibraryVM : BindableClass
+    public class LibraryVM : XmlConfigEdit.BindableClass
     {
         public Dictionary<string, string> imagePathMap = new Dictionary<string, string>();
         public int LibraryKey { get { return Get<int>("LibraryKey"); } set { Set(value, "LibraryKey"); } }

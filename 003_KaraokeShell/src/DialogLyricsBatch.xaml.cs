@@ -41,7 +41,7 @@ namespace KaraokeShell
 
                 // Only folders can use the batch tab. For any other entity it is disabled, so
                 // Download always takes the single-item path.
-                if (App.mediaLibrary.entity.entityType == (int)MediaLibrary.EntityType.folder)
+                if (App.mediaLibrary.entity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                 {
                     entityType = "folder";
                     this.tabFolders.IsEnabled = true;

@@ -61,7 +61,7 @@ namespace KaraokeShell
             {
                 selectedEntity = (MediaEntityVM)selectedEntities[index];
                 // Folders are skipped, so none of these changes reach them.
-                if (selectedEntity.entityType != MediaEntityType.Folder)
+                if (selectedEntity.entityType != MediaLibrary.ENTITY_TYPE_FOLDER)
                 {
                     if (cbNameChange.IsChecked == true)
                     {

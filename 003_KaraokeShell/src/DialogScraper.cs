@@ -38,7 +38,7 @@ namespace KaraokeShell
                 // A folder gets the Folders tab with its name as artist. Any other entity disables
                 // that tab, so scraping goes through the Entity path with Description as artist
                 // and Name as album.
-                if (App.mediaLibrary.entity.entityType == EntityType.LibraryFolder) {
+                if (App.mediaLibrary.entity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER) {
 
                     // It's folder
                     entityType = "folder";

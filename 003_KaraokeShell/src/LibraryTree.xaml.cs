@@ -10,7 +10,6 @@ using MahApps.Metro;
 using Microsoft.Win32;
 using XmlConfigEdit;
 using System.Windows.Controls.Primitives;
-using System.Windows.Interactivity;
 
 
 

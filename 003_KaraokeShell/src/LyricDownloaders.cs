@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows;
-using System.Windows.Interactivity;
 using System.Diagnostics;
 using System.Web;
 using System.Text.RegularExpressions;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Data.Common;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
 
 namespace KaraokeShell
 {

@@ -11,7 +11,7 @@ namespace KaraokeShell
     /// View model for one Entity row; every property goes through the BindableClass store so
     /// bindings are notified on each change.
     /// </summary>
-    public class MediaEntityVM : BindableClass
+    public class MediaEntityVM : XmlConfigEdit.BindableClass
     {
         #region Properties
 

@@ -4,7 +4,7 @@ namespace KaraokeShell
     /// Background settings for one entity, stored as a single PlayerParameters row keyed by
     /// EntityKey.
     /// </summary>
-    public class MediaPlayerParamsVM : BindableClass
+    public class MediaPlayerParamsVM : XmlConfigEdit.BindableClass
     {
         // Database fields
         public long EntityKey

@@ -105,7 +105,7 @@ namespace KaraokeShell {
         }
     }
 
-    public class PlayerVM : BindableClass {
+    public class PlayerVM : XmlConfigEdit.BindableClass {
         public void Empty() {
             PlayerKey = 0;
             Name = string.Empty;
@@ -114,10 +114,21 @@ namespace KaraokeShell {
             CommandLine = string.Empty;
             StartDelay = 0;
             StartMaximized = 0;
+            UseTempFile = 0;
             UseBatch = 0;
             BatchCommands = string.Empty;
             LogPath = string.Empty;
             LogFile = string.Empty;
+        }
+
+        /// <summary>
+        /// The base CopyTo copies only values that were stored, and a 0 read into a new PlayerVM
+        /// is never stored, so the destination is emptied first: no value of the player it held
+        /// before is left behind.
+        /// </summary>
+        public void CopyTo(PlayerVM destination) {
+            destination.Empty();
+            base.CopyTo(destination);
         }
 
         #region Properties

@@ -40,7 +40,7 @@ namespace KaraokeShell
                 {
                     if (IsCanceled()) return 0;
 
-                    if (childEntity.entityType == (int)LibraryEntity.EntityType.WAVE) //folder
+                    if (childEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER) //folder
                     {
                         result += ResetFolderCounts(childEntity.entityKey, libPath + "\\" + childEntity.Name);
                     }

@@ -52,7 +52,7 @@ namespace KaraokeShell
                 {
                     if (IsCanceled()) return result;
 
-                    if (childEntity.entityType == (int)LibraryEntity.EntityType.WAVE) //media path
+                    if (childEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER) //folder
                     {
                         result++;
 

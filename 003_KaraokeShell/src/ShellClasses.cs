@@ -2,7 +2,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 
-using KaraokeLibrary;
 
 namespace KaraokeShell
 {

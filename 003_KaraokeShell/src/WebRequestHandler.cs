@@ -11,7 +11,6 @@ using System.Text;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using velsavex;
 namespace KaraokeShell
 {
     public class WebRequestHandler

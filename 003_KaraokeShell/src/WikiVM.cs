@@ -3,7 +3,7 @@ using System.Text;
 
 namespace KaraokeShell
 {
-    public class WikiVM : BindableClass
+    public class WikiVM : XmlConfigEdit.BindableClass
     {
 
         #region Properties

@@ -50,8 +50,8 @@ namespace KaraokeShell
 
             cntPlayer.InitPlayer(mediaEntity);
 
-            cbFolderType.DataContext = (Config)App.config;
-            cbFolderTheme.DataContext = (Config)App.config;
+            cbFolderType.DataContext = (Configuration)App.config;
+            cbFolderTheme.DataContext = (Configuration)App.config;
         }
 
         public void PopulateData()
