@@ -404,8 +404,8 @@ namespace KaraokeShell
                 this.selectedPlayer = String.Empty;
                 if (!this.mediaPlayer.IsEmpty())
                 {
-                    // selectedPlayer stays empty when the stored player name is not found among
-                    // the known players.
+                    // selectedPlayer stays empty when the stored player name or key is not found
+                    // among the known players.
                     PlayerVM player = App.mediaPlayers.Locate(this.mediaPlayer);
                     if (player != null && !player.Name.IsEmpty())
                     {

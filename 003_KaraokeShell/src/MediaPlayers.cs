@@ -29,9 +29,9 @@ namespace KaraokeShell {
         //It will overwrite on the same object. Single instance!
         public PlayerVM Locate(string playerName) {
             // A match returns the list item itself, not the shared copy, so edits to it change the
-            // list directly.
+            // list directly. Entities store the player's name or its key, so both match.
             foreach (PlayerVM pl in this) {
-                if (pl.Name == playerName) {
+                if (pl.Name == playerName || pl.PlayerKey.ToString() == playerName) {
                     return pl;
                 }
             }
