@@ -36,6 +36,27 @@ namespace KaraokeShell
         }
     }
     
+    /// <summary>
+    /// The kinds of library tree node, kept in NodeData.NodeType. All are negative, and a virtual
+    /// node (one that is no folder) also takes its kind as EntityKey, so the media list can tell
+    /// it from a real folder by a negative key. ucMediaList relies on Favorities = -1 and
+    /// Folder = -14, the only kind whose entities may be copied.
+    /// </summary>
+    public static class EntityType
+    {
+        public const int Favorities       = -1;
+        public const int TopPlayed        = -2;
+        public const int RecentlyPlayed   = -3;
+        public const int NewlyAdded       = -4;
+        public const int FullLibrary      = -5;
+        public const int SearchResult     = -6;
+        public const int MissingFiles     = -7;
+        public const int ExcludedMedias   = -8;
+        public const int OrphanedEntities = -9;
+        public const int Library          = -13;
+        public const int Folder           = -14;
+    }
+
     public class NodeData
     {
         #region Variables
