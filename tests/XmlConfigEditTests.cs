@@ -7,7 +7,7 @@ namespace KaraokeShell.Tests
 {
     public class XmlConfigEditTests
     {
-        class Item : BindableClass
+        class Item : XmlConfigEdit.BindableClass
         {
             public string Name { get { return Get<string>(); } set { Set(value); } }
             public int Count { get { return Get<int>(); } set { Set(value); } }
@@ -31,18 +31,18 @@ namespace KaraokeShell.Tests
         [InlineData("<F Step='abc'/>", 0)]
         public void NumericAttributeFallsBackToZero(string xml, long expected)
         {
-            Assert.Equal(expected, Utils.GetAttributeAsNumeric(Field(xml), "Step"));
+            Assert.Equal(expected, XmlConfigEdit.Utils.GetAttributeAsNumeric(Field(xml), "Step"));
         }
 
         [Fact]
         public void TypeEditSavesAttributesTheEditorsReadBack()
         {
             XmlNode field = Field("<F Type='String' Min='1'>7</F>");
-            Assert.Equal("", Utils.GetAttribute(field, "Description"));
+            Assert.Equal("", XmlConfigEdit.Utils.GetAttribute(field, "Description"));
 
-            Utils.SetAttribute(field, "Type", "Spinner");
-            Utils.SetAttribute(field, "Step", "5");
-            Utils.SetAttribute(null, "Step", "6");
+            XmlConfigEdit.Utils.SetAttribute(field, "Type", "Spinner");
+            XmlConfigEdit.Utils.SetAttribute(field, "Step", "5");
+            XmlConfigEdit.Utils.SetAttribute(null, "Step", "6");
 
             Assert.Equal("<F Step=\"5\" Type=\"Spinner\" Min=\"1\">7</F>", field.OuterXml);
         }
