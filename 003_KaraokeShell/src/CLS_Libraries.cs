@@ -512,9 +512,9 @@ namespace KaraokeShell
                         wrtSettings.WriteElementString("LibraryKey", library.LibraryKey.ToString());
                         wrtSettings.WriteElementString("Name", library.Name);
                         wrtSettings.WriteElementString("Description", library.Description);
-                        // A leading slash is added to ImagePath for the web side. The output is
-                        // "/" followed by the local path, not a URL.
-                        wrtSettings.WriteElementString("Image", "/" + library.ImagePath);
+                        // ImagePath goes to the web side as a root-relative URL of the local path, which
+                        // the web remote serves when it lies in the library's Images or the template folder.
+                        wrtSettings.WriteElementString("Image", Configuration.GetRelativeURL(library.ImagePath));
                         wrtSettings.WriteElementString("MediaCount", library.MediaCount.ToString());
                         wrtSettings.WriteElementString("IsIncluded", library.IsIncluded ? "1" : "0");
                         wrtSettings.WriteEndElement();

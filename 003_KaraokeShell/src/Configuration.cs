@@ -496,13 +496,13 @@ namespace KaraokeShell
             }
         }
 
-        public bool BuildTemplateFile(string exportFile, string templateName)
+        public bool BuildTemplateFile(string exportFile, string templateName, string userTemplate)
         {
             string fileContent = "";
             try
             {
 
-                string templateFile = string.Format(@"Templates\{0}\{1}", templateFolder, templateName);
+                string templateFile = string.Format(@"Templates\{0}\{1}", userTemplate, templateName);
                 string sourceFile = Path.Combine(envPath, templateFile);
 
                 using (StreamReader sr = new StreamReader(sourceFile))
@@ -511,7 +511,7 @@ namespace KaraokeShell
                     sr.Close();
                 }
 
-                fileContent = TemplatePageInclude(fileContent, false);
+                fileContent = TemplatePageInclude(fileContent, false, userTemplate);
                 fileContent = fileContent.Trim();
 
                 using (StreamWriter sw = new StreamWriter(exportFile))
@@ -538,7 +538,7 @@ namespace KaraokeShell
             return Path.Combine(envPath, templateFile);
         }
 
-        public string TemplatePageInclude(string mainPage, bool isAdmin = false)
+        public string TemplatePageInclude(string mainPage, bool isAdmin = false, string userTemplate = null)
         {
 
             Regex pattern = new Regex("<include[^>]*(?:file)(.*)/>", RegexOptions.IgnoreCase);
@@ -556,7 +556,7 @@ namespace KaraokeShell
                 bool hasContent = false;
                 if (isAdmin)
                 {
-                    string adminTemplateFile = string.Format(@"Templates\{0}\Admin\{1}", templateFolder, pageVal);
+                    string adminTemplateFile = string.Format(@"Templates\{0}\Admin\{1}", userTemplate ?? templateFolder, pageVal);
                     string srcAdminFile = Path.Combine(envPath, adminTemplateFile);
                     if (File.Exists(srcAdminFile))
                     {
@@ -567,7 +567,7 @@ namespace KaraokeShell
 
                 if (!hasContent)
                 {
-                    string tmplateFile = string.Format(@"Templates\{0}\{1}", templateFolder, pageVal);
+                    string tmplateFile = string.Format(@"Templates\{0}\{1}", userTemplate ?? templateFolder, pageVal);
                     string srcFile =  Path.Combine(envPath, tmplateFile);
                     if (File.Exists(srcFile))
                     {
@@ -758,19 +758,19 @@ namespace KaraokeShell
             }
             else if ((posn = fileURL.IndexOf("DEFAULTENTITYIMAGE", StringComparison.OrdinalIgnoreCase)) > -1)
             {
-                fileURL = webPath + @"images\" + App.config.defaultEntityImage;
+                fileURL = App.config.defaultEntityImage;
             }
             else if ((posn = fileURL.IndexOf("DEFAULTFOLDERIMAGE", StringComparison.OrdinalIgnoreCase)) > -1)
             {
-                fileURL = webPath + @"images\" + App.config.defaultFolderImage;
+                fileURL = App.config.defaultFolderImage;
             }
             else if ((posn = fileURL.IndexOf("DEFAULTPARTICIPANTMAGE", StringComparison.OrdinalIgnoreCase)) > -1)
             {
-                fileURL = webPath + @"images\" + App.config.defaultParticipantImage;
+                fileURL = App.config.defaultParticipantImage;
             }
             else if ((posn = fileURL.IndexOf("DEFAULTBGIMAGE", StringComparison.OrdinalIgnoreCase)) > -1)
             {
-                fileURL = webPath + @"images\" + App.config.defaultBgImage;
+                fileURL = App.config.defaultBgImage;
             }
             else if ((posn = fileURL.IndexOf("FOLDERIMAGE://", StringComparison.OrdinalIgnoreCase)) > -1)
             {
@@ -794,7 +794,8 @@ namespace KaraokeShell
             fileURL = fileURL.Replace('/', '\\');
             fileURL = fileURL.Replace(@"\\", @"\");
 
-            if (File.Exists(fileURL))
+            // Only a rooted path is taken as it is; any other is looked up in the template folder
+            if (Path.IsPathRooted(fileURL) && File.Exists(fileURL))
             {
                 return fileURL;
             }

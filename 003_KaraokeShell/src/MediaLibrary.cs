@@ -577,10 +577,10 @@ namespace KaraokeShell
                     case "SORTAS":
                         participant.prevSortAs = " Description, Name";
                         break;
-                    case "sortPopularity":
+                    case "SORTPOPULARITY":
                         participant.prevSortAs = " HitCount DESC";
                         break;
-                    case "sortNew":
+                    case "SORTNEW":
                         participant.prevSortAs = " AddedDate DESC";
                         break;
                     case "SORTSA":  // Default is to Sort as.
@@ -972,7 +972,7 @@ namespace KaraokeShell
                             break;
 
                         case "Logo":
-                            colValue = "/" + Library.GetLibraryImagePath(entityType, colValue);
+                            colValue = Configuration.GetRelativeURL(Library.GetLibraryImagePath(entityType, colValue));
                             break;
 
                         default:

@@ -80,9 +80,9 @@ namespace KaraokeShell
                 pict = App.config.defaultParticipantImage;
             }
             if (isWeb) {
-                // The web form is a root-relative path, so the stored name must use "/" separators
-                // to be valid in a URL.
-                pict = "/" + pict;
+                // The web form is a root-relative URL of the stored path ("/" separators), which the
+                // web remote serves from Temp (uploads) or the template folder (the default picture).
+                pict = Configuration.GetRelativeURL(pict);
             }
             return pict;
         }

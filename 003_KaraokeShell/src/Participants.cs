@@ -68,8 +68,8 @@ namespace KaraokeShell
 				return participantsList[ipAddress];
 			
 			// The limit applies only when remoteCount is positive; with a limit of 3, a new
-			// address is refused once 4 guests exist, so one more than the limit gets in.
-			if(App.config.remoteCount > 0 && participantsList.Count >  App.config.remoteCount)
+			// address is refused once 3 guests exist.
+			if(App.config.remoteCount > 0 && participantsList.Count >= App.config.remoteCount)
 				return null;
 			
 			Participant participant = new Participant();

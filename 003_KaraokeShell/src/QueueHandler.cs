@@ -476,7 +476,7 @@ namespace KaraokeShell
                         case "VOTECANCEL":
                             App.queueHandler.dialogVote.DialogResult = false;
                             App.queueHandler.dialogVote.Close();
-                            App.queueHandler.dialogVote = null;
+                            App.queueHandler.dialogVote.isCanceled = true;
                             break;
                     }
                 }
@@ -521,7 +521,7 @@ namespace KaraokeShell
                             xmlWriter.WriteEndElement();
 
                             xmlWriter.WriteStartElement("ParticipantPicture");
-                            xmlWriter.WriteCData(queue.singer.GetPicture());
+                            xmlWriter.WriteCData(queue.singer.GetPicture(true));
                             xmlWriter.WriteEndElement();
 
                             xmlWriter.WriteStartElement("ParticipantAddress");

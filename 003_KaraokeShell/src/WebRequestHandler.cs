@@ -812,7 +812,8 @@ namespace KaraokeShell
 
                         string decodedUrl = System.Net.WebUtility.UrlDecode(request.RawUrl);
 
-                        url = LeavesBaseFolder(decodedUrl) ? string.Empty : App.config.GetFilePath(decodedUrl);
+                        // Exported pictures are absolute paths, served inside the template, Temp (participant pictures) and library images folders
+                        url = LeavesBaseFolder(decodedUrl, App.libraries.Select(l => l.imagesPath).Concat(new[] { App.config.templatePath, App.config.envPathTemp }).ToArray()) ? string.Empty : App.config.GetFilePath(decodedUrl);
 
                         if (!string.IsNullOrEmpty(url) && System.IO.File.Exists(url))
                         {
@@ -924,7 +925,8 @@ namespace KaraokeShell
                         break;
                 }
 
-                if (gotXML && App.config.BuildTemplateFile(xslFilePath, templateName))
+                // The template asked for (?template= or the cookie) is used, unless its name leaves the Templates folder
+                if (gotXML && App.config.BuildTemplateFile(xslFilePath, templateName, LeavesBaseFolder(userTemplate) ? App.config.templateFolder : userTemplate))
                 {
                     XslCompiledTransform transform = new XslCompiledTransform();
                     transform.Load(xslFilePath);
@@ -958,7 +960,7 @@ namespace KaraokeShell
                 }
                 else
                 {
-                    FileUtils.FileDelete(fileName_URL);
+                    FileUtils.FileDelete(htmlFilePath);
                     FileUtils.FileDelete(xmlFilePath);
                     FileUtils.FileDelete(xslFilePath);
                 }
@@ -967,7 +969,9 @@ namespace KaraokeShell
             return (System.Text.Encoding.UTF8.GetBytes(msgStr));
         }
 
-        private static bool LeavesBaseFolder(string path)
+        // Refuses "..", drive or scheme (":") and rooted or UNC paths ("/\", "//"); a URL's own leading "/" is
+        // fine, and an absolute path to an image inside one of the served folders is let through.
+        public static bool LeavesBaseFolder(string path, params string[] servedFolders)
         {
             if (string.IsNullOrEmpty(path))
             {
@@ -975,7 +979,10 @@ namespace KaraokeShell
             }
             int queryPos = path.IndexOf('?');
             string localPart = queryPos >= 0 ? path.Substring(0, queryPos) : path;
-            if (localPart.IndexOf(':') >= 0 || localPart.TrimStart('/').StartsWith("\\") || localPart.TrimStart('\\').StartsWith("/") || localPart.StartsWith("//"))
+            string filePath = localPart.TrimStart('/').Replace('/', '\\');
+            bool isServedImage = Regex.IsMatch(filePath, @"\.(jpg|jpeg|png|gif|bmp|ico)$", RegexOptions.IgnoreCase)
+                && servedFolders.Any(f => !string.IsNullOrEmpty(f) && filePath.StartsWith(f.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase));
+            if (!isServedImage && (localPart.IndexOf(':') >= 0 || localPart.TrimStart('/').StartsWith("\\") || localPart.StartsWith("//")))
             {
                 return true;
             }
