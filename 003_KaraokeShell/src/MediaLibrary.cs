@@ -425,6 +425,16 @@ namespace KaraokeShell
             return isWebAccess ? SelectData(lastQuery) : true;
         }
 
+        /// <summary>
+        /// The entities BuildOrphanedEntities found last.
+        /// </summary>
+        public bool LoadOrphanedEntities()
+        {
+            lastQuery = "SELECT * FROM Entity e JOIN OrphanedEntities o ON e.EntityKey = o.EntityKey ORDER BY e.Name";
+
+            return isWebAccess ? SelectData(lastQuery) : true;
+        }
+
         public bool LoadFolderAllEntities(long folderKey)
         {
             lastQuery = $"SELECT * FROM Entity WHERE EntityType = 1 AND LibraryPath like '{EscapeSQLData(App.mediaLibrary.GetLibraryPath(folderKey, true))}%' ORDER by LibraryPath, Name {collateName}";
@@ -1043,12 +1053,16 @@ namespace KaraokeShell
             ExecuteData($"UPDATE Entity SET Player = '{EscapeSQLData(newName)}' WHERE Player = '{EscapeSQLData(oldName)}'");
         }
 
+        /// <summary>
+        /// An entity is orphaned when its parent folder is gone; the library root (ParentKey 0)
+        /// has no row of its own.
+        /// </summary>
         public int BuildOrphanedEntities()
         {
             try
             {
                 ExecuteData("DELETE FROM OrphanedEntities");
-                ExecuteData("INSERT INTO OrphanedEntities (EntityKey) SELECT EntityKey FROM Entity e WHERE not exists (SELECT EntityKey From Entity p WHERE p.EntityKey = e.ParentKey) ");
+                ExecuteData("INSERT INTO OrphanedEntities (EntityKey) SELECT EntityKey FROM Entity e WHERE not exists (SELECT EntityKey From Entity p WHERE p.EntityKey = e.ParentKey) AND e.ParentKey <> 0 ");
                 return GetCount("SELECT COUNT(*) FROM OrphanedEntities");
             }
             catch (Exception ex)

@@ -14,6 +14,8 @@ namespace KaraokeShell
 		{
 			mediaLibrary = App.mediaLibrary;
 			
+			// Each check lists only what is missing now.
+			mediaLibrary.ExecuteData("DELETE FROM MissingFiles");
 			nMissingFileCount =  CheckMissingFiles(0);
 			
 			Close();
