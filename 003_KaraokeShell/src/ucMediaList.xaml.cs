@@ -12,11 +12,6 @@ namespace KaraokeShell
     public partial class ucMediaList : UserControl
     {
         private bool IsLoading;
-        /// <summary>
-        /// The selection a drag carries; kept apart from parent.selectedEntities, which holds what
-        /// Copy took until Paste.
-        /// </summary>
-        private MediaEntityVM[] dragEntities;
 
         public LibraryTreeVM libraryTreeVM
         {
@@ -396,7 +391,7 @@ namespace KaraokeShell
                         parent.IsDragging = true;
                         parent.dragStartNodeIndex = parent.selectedNodeData.EntityKey;
 
-                        DataObject data = new DataObject("MOVEMEDIAS", dragEntities);
+                        DataObject data = new DataObject("MOVEMEDIAS", parent.selectedEntities);
                         // DoDragDrop blocks until the drop ends, so IsDragging is reset only after
                         // the operation has finished.
                         DragDrop.DoDragDrop(parent.mediaList.lwMediaList, data, DragDropEffects.Move);
@@ -412,8 +407,8 @@ namespace KaraokeShell
             parent.startPoint = e.GetPosition(null);
             // The selection is captured on mouse down, before the drag starts, so the drag carries
             // the entities that were selected when the button was pressed.
-            dragEntities = new MediaEntityVM[parent.mediaList.lwMediaList.SelectedItems.Count];
-            parent.mediaList.lwMediaList.SelectedItems.CopyTo(dragEntities, 0);
+            parent.selectedEntities = new MediaEntityVM[parent.mediaList.lwMediaList.SelectedItems.Count];
+            parent.mediaList.lwMediaList.SelectedItems.CopyTo(parent.selectedEntities, 0);
         }
 
         #endregion
