@@ -198,7 +198,7 @@ namespace KaraokeShell
             }
             else if (e.Args.Length >= 1 && e.Args[0] == "-player")
             {
-                LoadObjects(null);
+                mediaPlayers = new MediaPlayers();
                 StartupUri = new Uri(@"DialogPlayer.xaml", UriKind.Relative);
             }
             else if (e.Args.Length >= 1 && e.Args[0] == "-upgrade")

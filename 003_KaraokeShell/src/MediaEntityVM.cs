@@ -376,10 +376,10 @@ namespace KaraokeShell
                 this.hitCount = mediaLibrary.GetInt("HitCount");
                 this.lastPlayed = mediaLibrary.GetDateTime("PlayedDate");
                 this.addedDate = mediaLibrary.GetDateTime("AddedDate");
-                this.mediaPath = App.selectedLibrary.GetLibraryFilePath(mediaLibrary.GetString("Address"));
+                this.mediaPath = mediaLibrary.Library.GetLibraryFilePath(mediaLibrary.GetString("Address"));
                 this.libraryPath = mediaLibrary.GetString("LibraryPath");
                 this.entityImage = mediaLibrary.GetString("Logo");
-                this.entityImagePath = App.selectedLibrary.GetLibraryImagePath(this.entityType, this.entityImage);
+                this.entityImagePath = mediaLibrary.Library.GetLibraryImagePath(this.entityType, this.entityImage);
                 this.isFavorite = mediaLibrary.GetInt("Favorite") > 0;
                 // Favourite takes the first badge slot; lyrics then fall to the second slot.
                 if (this.isFavorite)

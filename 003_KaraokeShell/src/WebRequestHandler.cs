@@ -354,7 +354,7 @@ namespace KaraokeShell
                                             mediaLibrary.EscapeSQLData(xComment),
                                             Converter.ConvertToInt(xExcluded));
 
-                            App.mediaLibrary.ExecuteData(sql);
+                            mediaLibrary.ExecuteData(sql);
 
                             goto case "ENTITY";
                         }
