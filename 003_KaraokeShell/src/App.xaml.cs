@@ -166,6 +166,7 @@ namespace KaraokeShell
             // With no libraries the wizard always starts, whatever arguments were given.
             if (libraries.Count < 1)
             {
+                isStartedWithEmptyLibrary = true;
                 StartupUri = new Uri(@"dialogwizard.xaml", UriKind.Relative);
                 return;
             }
