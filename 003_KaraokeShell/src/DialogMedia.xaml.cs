@@ -232,8 +232,7 @@ namespace KaraokeShell
                     }
                 }
 
-                // CheckValidity has filled cntPlayer's fields; the name is stored, as Read looks
-                // the player up by name.
+                // CheckValidity has filled cntPlayer's fields.
                 mediaEntity.mediaPlayer = cntPlayer.playerName;
                 mediaEntity.playerParams = cntPlayer.playerParams;
 

@@ -57,9 +57,9 @@ namespace KaraokeShell
             });
 
             cbLibraries.ItemsSource = App.libraries;
-            // The last used library is chosen again; an unknown key gives EmptyLibrary, which is not
-            // in the list and selects nothing, so the first library is taken instead.
-            cbLibraries.SelectedItem = App.libraries.GetLibrary(libraryTreeVM.SelectedLibrary);
+            // The library chosen at start (the last used one) or by the wizard is shown; with none,
+            // the first library is taken.
+            cbLibraries.SelectedItem = App.selectedLibrary;
             if (cbLibraries.SelectedIndex < 0 && cbLibraries.Items.Count > 0)
             {
                 cbLibraries.SelectedIndex = 0;
