@@ -279,9 +279,10 @@ namespace KaraokeShell
                 whereQuery += " AND Excluded = 0 ";
             }
 
-            if (folderKey != participant.prevFolderKey)
+            if (folderKey != participant.prevFolderKey || Library.LibraryKey != participant.prevLibraryKey)
             {
                 participant.prevFolderKey = folderKey;
+                participant.prevLibraryKey = Library.LibraryKey;
                 participant.prevFolderCount = 0;
                 participant.prevFolderCount = GetCount($"SELECT count(*) {whereQuery}");
             }

@@ -34,7 +34,8 @@ namespace KaraokeShell
         public string lastPlayedSong = string.Empty;
         public DateTime lastPlayedTime = DateTime.Now;
         public int adminLoginTry = 0;
-        public long prevFolderKey = 0;
+        public long prevFolderKey = -1;
+        public int prevLibraryKey = 0;
         public string lastSearchPath = string.Empty;
         public string prevFolderPath = string.Empty;
         public int prevFolderCount = 0;
