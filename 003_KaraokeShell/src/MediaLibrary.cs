@@ -577,7 +577,7 @@ namespace KaraokeShell
                     nameQuery = $" OR e.NameTL LIKE '%{safeKeyWord}%' {collateName} OR e.DescriptionTL LIKE '%{safeKeyWord}%' {collateName}";
                 }
 
-                if (participant.searchInCurrent && participant.prevFolderKey > -1)
+                if (participant.searchInCurrent && participant.prevFolderKey > 0)
                 {
                     participant.lastSearchPath = GetEntityFullPath(participant.prevFolderKey);
                     entityQuery = $" e.LibraryPath like '{EscapeSQLData(participant.lastSearchPath)}%' ";
