@@ -602,7 +602,7 @@ namespace KaraokeShell
 
                 if (entityQuery.IsEmpty())
                 {
-                    participant.prevSearchQuery = searchQuery + nameQuery;
+                    participant.prevSearchQuery = $"({searchQuery} {nameQuery})";
                 }
                 else
                 {
