@@ -506,16 +506,17 @@ namespace KaraokeShell
                     {
                         if (queue.qStatus == (int)Enums.QueueStatus.Played) continue;
 
-                        if(!mediaLibrary.LoadEntity(queue.entityKey))
+                        MediaLibrary entityLibrary = App.libraries.GetLibrary(queue.libraryKey).mediaLibrary;
+                        if(!entityLibrary.LoadEntity(queue.entityKey))
                         {
                             continue;
                         }
-                        while (mediaLibrary.sqReader != null && mediaLibrary.sqReader.Read())
+                        while (entityLibrary.sqReader != null && entityLibrary.sqReader.Read())
                         {
                             xmlWriter.WriteStartElement("Entity");
 
                             xmlWriter.WriteElementString("LibraryKey", queue.libraryKey.ToString());
-                            mediaLibrary.ExportEntityPartToXMLFile(xmlWriter);
+                            entityLibrary.ExportEntityPartToXMLFile(xmlWriter);
 
                             xmlWriter.WriteStartElement("Participant");
                             xmlWriter.WriteCData(queue.singer.name);
