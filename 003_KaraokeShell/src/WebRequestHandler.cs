@@ -270,6 +270,8 @@ namespace KaraokeShell
                             return ReDirect("home");
                         }
 
+                        // The song voted on is read from the library it was queued from, keeping the page's config nodes
+                        mediaLibrary = new MediaLibrary(true, App.libraries.GetLibrary(App.queueHandler.entitiesQueue[0].libraryKey)) { configNodes = mediaLibrary.configNodes };
                         mediaLibrary.AddConfigNode();
                         mediaLibrary.AddParticipantNode(participant);
 
