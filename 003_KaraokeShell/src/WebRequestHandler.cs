@@ -356,7 +356,7 @@ namespace KaraokeShell
                                             mediaLibrary.EscapeSQLData(xComment),
                                             Converter.ConvertToInt(xExcluded));
 
-                            mediaLibrary.ExecuteData(sql);
+                            mediaLibrary.Library.mediaLibrary.ExecuteData(sql);
 
                             goto case "ENTITY";
                         }
