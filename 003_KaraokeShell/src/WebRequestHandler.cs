@@ -383,7 +383,7 @@ namespace KaraokeShell
                         }
                         mediaLibrary.PowerSearch(keyWord, searchIn, startPos, App.config.searchLimit);
 
-                        b = BuildSearchResult(keyWord, string.Format("?action=powersearch&key={0}&searchin={1}", keyWord, searchIn), startPos);
+                        b = BuildSearchResult(keyWord, string.Format("?action=powersearch&key={0}&searchin={1}", HttpUtility.UrlEncode(keyWord), searchIn), startPos);
 
                         break;
                     case "SEARCH":
@@ -399,7 +399,7 @@ namespace KaraokeShell
                         }
 
                         mediaLibrary.SearchEntity(keyWord, startPos, App.config.searchLimit);
-                        b = BuildSearchResult(keyWord, string.Format("?action=search&key={0}&lib={1}", keyWord, libraryKey), startPos);
+                        b = BuildSearchResult(keyWord, string.Format("?action=search&key={0}&lib={1}", HttpUtility.UrlEncode(keyWord), libraryKey), startPos);
                         
 
                         break;
