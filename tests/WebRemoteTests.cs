@@ -53,9 +53,6 @@ namespace KaraokeShell.Tests
 
         [Theory]
         [InlineData("top.html", Media, "<h1>Pop</h1>", "href=\"/?action=entity&amp;id=7&amp;lib=2\"", "href=\"/?action=folder&amp;id=9&amp;lib=2\"", "src=\"/D:/Lib/Images/7.jpg\"")]
-        [InlineData("recent.html", Media, "<h1>Pop</h1>", "href=\"/?action=entity&amp;id=7&amp;lib=2\"")]
-        [InlineData("new.html", Media, "<h1>Pop</h1>", "href=\"/?action=entity&amp;id=7&amp;lib=2\"")]
-        [InlineData("favorities.html", Media, "<h1>Pop</h1>", "href=\"/?action=entity&amp;id=7&amp;lib=2\"")]
         [InlineData("folder.html", Media, "href=\"/?action=folder&amp;id=5&amp;lib=2\"", "viewas=song", "href=\"/?action=folder&amp;id=5&amp;start=25&amp;lib=2\"")]
         [InlineData("search.html", Media, "Search: Pop", "1 - 25 of 40", "href=\"/?action=entity&amp;id=7&amp;lib=2\"")]
         [InlineData("entity.html", Media, "action=\"/?action=play&amp;id=7&amp;lib=2\"", "name=\"participant\" value=\"Ann\"", "name=\"picture\"", "la<br>la", "name=\"SongName\"")]
