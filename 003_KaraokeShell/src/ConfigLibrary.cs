@@ -8,7 +8,7 @@ namespace KaraokeShell
     {
         public ConfigLibrary()
         {
-            OpenDB("karaokeshell.db");
+            OpenDB(App.config.dbFile);
             ReCreateTables();
             VerifyTables();
             InsertDefaults();
@@ -72,7 +72,7 @@ namespace KaraokeShell
             if (GetCount("SELECT COUNT(*) FROM MediaPlayers") < 1)
             {
                 // The doubled quotes inside the verbatim string produce -p"{File}" in SQL. Paths
-                // are relative to the working directory.
+                // are relative to the exe folder.
                 sqlString = @"INSERT INTO MediaPlayers (Name, Path, MediaTypes, CommandLine, StartDelay, StartMaximized, UseBatch, BatchCommands, UseTempFile, UseAfterBatch, AfterBatch, LogPath, LogFile) SELECT 'KAR Player', 'Players\KARPlayer\KARPlayer.exe', 'kar,xml', '-p""{File}""', 0, 1, 0, '@echo off', 0, 0, '', 'Players\KARPlayer\Log', '*.log';
                             INSERT INTO MediaPlayers (Name, Path, MediaTypes, CommandLine, StartDelay, StartMaximized, UseBatch, BatchCommands, UseTempFile, UseAfterBatch, AfterBatch, LogPath, LogFile) SELECT 'CDG Player', 'Players\CDGPlayer\CDGPlayer.exe', 'cdg', '-p""{File}""', 0, 1, 0, '@echo off', 0, 0, '', 'Players\CDGPlayer\Log', '*.log';
                             INSERT INTO MediaPlayers (Name, Path, MediaTypes, CommandLine, StartDelay, StartMaximized, UseBatch, BatchCommands, UseTempFile, UseAfterBatch, AfterBatch, LogPath, LogFile) SELECT 'Media Player', 'Players\MediaPlayer\MediaPlayer.exe', 'mp4', '-p""{File}""', 0, 1, 0, '@echo off', 0, 0, '', 'Players\MediaPlayer\Log', '*.log';

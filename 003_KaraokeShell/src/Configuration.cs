@@ -728,7 +728,7 @@ namespace KaraokeShell
 
         public string GetAbsPath(string path)
         {
-            string absPath = this.exePath + path;
+            string absPath = this.exePath + "\\" + path.TrimStart('\\');
             if (File.Exists(absPath))
             {
                 path = absPath;
