@@ -240,6 +240,7 @@ namespace KaraokeShell
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 txtLibraryPath.Text = dialog.SelectedPath;
+                LibraryInfoValidate(sender, e);
             }
         }
 
@@ -253,6 +254,7 @@ namespace KaraokeShell
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 txtImportPath.Text = dialog.SelectedPath;
+                ImportInfoValidate(sender, e);
             }
         }
 
