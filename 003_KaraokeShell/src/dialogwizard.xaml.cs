@@ -287,6 +287,7 @@ namespace KaraokeShell
                 // The wizard is hidden rather than closed, and the library window and browser open
                 // whether or not the import succeeded.
                 this.Hide();
+                App.isStartedWithEmptyLibrary = newLibrary.mediaLibrary.GetEntityCount() < 1;
                 LibraryTree frmLibTree = new LibraryTree();
                 frmLibTree.Show();
 
