@@ -240,6 +240,7 @@ namespace KaraokeShell
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 txtLibraryPath.Text = dialog.SelectedPath;
+                LibraryInfoValidate(sender, e);
             }
         }
 
@@ -253,6 +254,7 @@ namespace KaraokeShell
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 txtImportPath.Text = dialog.SelectedPath;
+                ImportInfoValidate(sender, e);
             }
         }
 
@@ -285,6 +287,7 @@ namespace KaraokeShell
                 // The wizard is hidden rather than closed, and the library window and browser open
                 // whether or not the import succeeded.
                 this.Hide();
+                App.isStartedWithEmptyLibrary = newLibrary.mediaLibrary.GetEntityCount() < 1;
                 LibraryTree frmLibTree = new LibraryTree();
                 frmLibTree.Show();
 
