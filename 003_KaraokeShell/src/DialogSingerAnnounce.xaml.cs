@@ -29,6 +29,7 @@ namespace KaraokeShell
         }
 
         public string backgroundMode = string.Empty;
+        public bool? closeResult = null;
 
         public OutlinedText songName = new OutlinedText();
 
@@ -342,6 +343,7 @@ namespace KaraokeShell
             // The window is reused for later singers, so closing always hides it instead. Any
             // close attempt, including from the OS, only hides.
             e.Cancel = true; //we cancel the actual window closing to preserve it. for further usage
+            closeResult = DialogResult; //a cancelled close resets DialogResult, so ShowAnnounceWindow reads this; a second Close() would overwrite it
 
             // A DialogResult of false brings the main window back; Escape and the countdown both
             // set true, which skips it.

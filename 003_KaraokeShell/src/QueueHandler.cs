@@ -391,8 +391,8 @@ namespace KaraokeShell
                 {
                     App.MainWindowFadeOut();
                     if (App.queueHandler.dialogAnnounce.Owner == null) App.queueHandler.dialogAnnounce.Owner = App.mainWindow;
-                    bool? cResult = App.queueHandler.dialogAnnounce.ShowDialog();
-                    if (cResult == false) return;
+                    App.queueHandler.dialogAnnounce.ShowDialog();
+                    if (App.queueHandler.dialogAnnounce.closeResult == false) return;
                     if (App.queueHandler.entitiesQueue.Count > 0)
                     {
                         StartPlay(App.queueHandler.entitiesQueue[0].libraryKey, App.queueHandler.entitiesQueue[0].entityKey);
@@ -413,7 +413,6 @@ namespace KaraokeShell
                     if (dialogAnnounce.Visibility == Visibility.Visible)
                     {
                         dialogAnnounce.DialogResult = singerReadyToSing;
-                        dialogAnnounce.Close();
                     }
                 }
                 catch (Exception ex)
