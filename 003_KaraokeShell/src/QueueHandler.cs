@@ -309,6 +309,7 @@ namespace KaraokeShell
 
                     if (mediaHandler.HandlerLocated)
                     {
+                        App.isManuallyStoped = true;
                         StopPlay();
                         App.isManuallyStoped = false;
 
@@ -424,6 +425,7 @@ namespace KaraokeShell
 
         public static void ShowVoteWindow()
         {
+            App.isManuallyStoped = true;
             StopPlay();
             if (App.queueHandler.entitiesQueue.Count < 1) return;
             //show popup
