@@ -36,8 +36,8 @@ namespace KaraokeShell
 
         /// <summary>
         /// Returns false when the configured background file is missing or any step throws; errors
-        /// are logged, not rethrown. Only the HTML page mode returns before the singer fields and
-        /// timer are set.
+        /// are logged, not rethrown. Only the HTML page mode returns before the singer fields are
+        /// set; it starts its timer first.
         /// </summary>
         public bool InitAnnounce( QueueEntity queueRequest)
         {
@@ -142,6 +142,7 @@ namespace KaraokeShell
 
                             webBrowser.Visibility = Visibility.Visible;
                             webBrowser.Navigate(new Uri(backgroundPageFile));
+                            StartTimer();
                             return true;
                         }
                         else
