@@ -182,6 +182,7 @@ namespace KaraokeShell
             // Votes and per-participant voted flags from the previous singer are cleared before
             // the new vote.
             scoreTable.Clear();
+            dgScores.BeginAnimation(UIElement.OpacityProperty, null); //drop the fade-out that holds the list at opacity 0
             App.participants.VotedReset();
 
             imgSingerImage.Source = Graphics.LoadBitmap(queueRequest.singer.GetPicture(false));
