@@ -71,7 +71,7 @@ namespace KaraokeShell
                 config.tulhuur = configLibrary.TulhuurAvah();
                 config.LoadReleaseConfig();
                 libraries = new Libraries();
-                // The queue and players work on the library the editor used last, else the first one.
+                // The editor works on the library it used last, else the first one; queued songs use their own.
                 if (libraries.Count > 0)
                 {
                     selectedLibrary = libraries.GetLibrary(config.GetConfigInt("//LibraryEditor/LastLibrary"));

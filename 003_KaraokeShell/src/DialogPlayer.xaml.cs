@@ -232,7 +232,7 @@ namespace KaraokeShell
                 if (result == MessageDialogResult.Affirmative)
                 {
                     MediaPlayerParamsVM mediaPlayerParams = new MediaPlayerParamsVM();
-                    mediaPlayerParams.Read(mediaEntity.entityKey);
+                    mediaPlayerParams.Read(mediaEntity.entityKey, App.mediaLibrary);
                     // The test plays with the unsaved values in the bound player, so settings can
                     // be tried before OK.
                     handler.ExecHandler(App.selectedLibrary, mediaEntity, mediaPlayerParams, true);

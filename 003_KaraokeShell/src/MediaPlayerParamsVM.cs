@@ -64,21 +64,21 @@ namespace KaraokeShell
         /// If no row exists, only EntityKey changes and the other properties keep their earlier
         /// values.
         /// </summary>
-        public void Read(long entityKey)
+        public void Read(long entityKey, MediaLibrary mediaLibrary)
         {
             this.EntityKey = entityKey;
 
             // Check for params
-            if (App.mediaLibrary.SelectData("SELECT * FROM PlayerParameters WHERE EntityKey={0}".FormatWith(entityKey)))
+            if (mediaLibrary.SelectData("SELECT * FROM PlayerParameters WHERE EntityKey={0}".FormatWith(entityKey)))
             {
-                if (App.mediaLibrary.sqReader.Read())
+                if (mediaLibrary.sqReader.Read())
                 {
                     // BGMode is stored as text, so it is converted back to int here.
-                    this.BGMode = App.mediaLibrary.GetString("BGMode").To<int>();
-                    this.BGTheme = App.mediaLibrary.GetString("BGTheme");
-                    this.BGImage = App.mediaLibrary.GetString("BGImage");
-                    this.BGVideo = App.mediaLibrary.GetString("BGVideo");
-                    this.BGColor = App.mediaLibrary.GetString("BGColor");
+                    this.BGMode = mediaLibrary.GetString("BGMode").To<int>();
+                    this.BGTheme = mediaLibrary.GetString("BGTheme");
+                    this.BGImage = mediaLibrary.GetString("BGImage");
+                    this.BGVideo = mediaLibrary.GetString("BGVideo");
+                    this.BGColor = mediaLibrary.GetString("BGColor");
                 }
             }
         }

@@ -292,7 +292,7 @@ namespace KaraokeShell
                     }
 
                     MediaPlayerParamsVM mediaParams = new MediaPlayerParamsVM();
-                    mediaParams.Read(id);
+                    mediaParams.Read(id, lib.mediaLibrary);
                     lib.mediaLibrary.AddNavigationNode("Playing", mediaEntity.mediaName);
 
                     MediaHandler mediaHandler = new MediaHandler();

@@ -28,7 +28,7 @@ namespace KaraokeShell
         public void Init(long _entityKey)
         {
             entityKey = _entityKey;
-            playerParams.Read(entityKey);
+            playerParams.Read(entityKey, App.mediaLibrary);
             cntBGImage.SetImage(playerParams.BGImage);
             // An empty stored video path leaves the preview's Source as it is.
             if (!playerParams.BGVideo.IsEmpty()) cntBGVideo.Source = playerParams.BGVideo;
