@@ -29,14 +29,15 @@ namespace KaraokeShell
         }
 
         public string backgroundMode = string.Empty;
+        public bool? closeResult = null;
 
         public OutlinedText songName = new OutlinedText();
 
 
         /// <summary>
         /// Returns false when the configured background file is missing or any step throws; errors
-        /// are logged, not rethrown. Only the HTML page mode returns before the singer fields and
-        /// timer are set.
+        /// are logged, not rethrown. Only the HTML page mode returns before the singer fields are
+        /// set; it starts its timer first.
         /// </summary>
         public bool InitAnnounce( QueueEntity queueRequest)
         {
@@ -141,6 +142,7 @@ namespace KaraokeShell
 
                             webBrowser.Visibility = Visibility.Visible;
                             webBrowser.Navigate(new Uri(backgroundPageFile));
+                            StartTimer();
                             return true;
                         }
                         else
@@ -342,6 +344,7 @@ namespace KaraokeShell
             // The window is reused for later singers, so closing always hides it instead. Any
             // close attempt, including from the OS, only hides.
             e.Cancel = true; //we cancel the actual window closing to preserve it. for further usage
+            closeResult = DialogResult; //a cancelled close resets DialogResult, so ShowAnnounceWindow reads this; a second Close() would overwrite it
 
             // A DialogResult of false brings the main window back; Escape and the countdown both
             // set true, which skips it.

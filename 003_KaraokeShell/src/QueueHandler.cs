@@ -292,7 +292,7 @@ namespace KaraokeShell
                     }
 
                     MediaPlayerParamsVM mediaParams = new MediaPlayerParamsVM();
-                    mediaParams.Read(id);
+                    mediaParams.Read(id, lib.mediaLibrary);
                     lib.mediaLibrary.AddNavigationNode("Playing", mediaEntity.mediaName);
 
                     MediaHandler mediaHandler = new MediaHandler();
@@ -309,6 +309,7 @@ namespace KaraokeShell
 
                     if (mediaHandler.HandlerLocated)
                     {
+                        App.isManuallyStoped = true;
                         StopPlay();
                         App.isManuallyStoped = false;
 
@@ -391,8 +392,8 @@ namespace KaraokeShell
                 {
                     App.MainWindowFadeOut();
                     if (App.queueHandler.dialogAnnounce.Owner == null) App.queueHandler.dialogAnnounce.Owner = App.mainWindow;
-                    bool? cResult = App.queueHandler.dialogAnnounce.ShowDialog();
-                    if (cResult == false) return;
+                    App.queueHandler.dialogAnnounce.ShowDialog();
+                    if (App.queueHandler.dialogAnnounce.closeResult == false) return;
                     if (App.queueHandler.entitiesQueue.Count > 0)
                     {
                         StartPlay(App.queueHandler.entitiesQueue[0].libraryKey, App.queueHandler.entitiesQueue[0].entityKey);
@@ -413,7 +414,6 @@ namespace KaraokeShell
                     if (dialogAnnounce.Visibility == Visibility.Visible)
                     {
                         dialogAnnounce.DialogResult = singerReadyToSing;
-                        dialogAnnounce.Close();
                     }
                 }
                 catch (Exception ex)
@@ -425,6 +425,7 @@ namespace KaraokeShell
 
         public static void ShowVoteWindow()
         {
+            App.isManuallyStoped = true;
             StopPlay();
             if (App.queueHandler.entitiesQueue.Count < 1) return;
             //show popup
