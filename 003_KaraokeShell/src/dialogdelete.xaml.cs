@@ -80,10 +80,10 @@ namespace KaraokeShell
 
         private async void buttonOk_Click(object sender, RoutedEventArgs e)
         {
-            int deleteMode = 0;  // delete library + media / move path/delete library / delete library only
+            int deleteMode = 1;  // 1: delete library + media / 0: delete library only / 2: delete library + move media
             if (rb2.IsChecked == true)
             {
-                deleteMode = 1;
+                deleteMode = 0;
             }
             else if (rb3.IsChecked == true)
             {
