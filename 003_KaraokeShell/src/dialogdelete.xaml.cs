@@ -126,7 +126,7 @@ namespace KaraokeShell
             else
             {
                 listViewItem = (MediaEntityVM)selectedItems[0];
-                if (App.mediaLibrary.GetEntity(listViewItem.parentKey, true))
+                if (listViewItem.parentKey == 0 || App.mediaLibrary.GetEntity(listViewItem.parentKey, true))
                 {
                     processEntity.libInitPath = App.mediaLibrary.GetLibraryPath(listViewItem.parentKey, true);
 
