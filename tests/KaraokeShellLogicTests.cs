@@ -48,5 +48,22 @@ namespace KaraokeShell.Tests
                 Transliterate.dictionaryOverride.Clear();
             }
         }
+
+        [Fact]
+        public void OverrideRowsWithTheSameFirstLetterLetTheLaterRowWin()
+        {
+            var table = new TransliterateOverride();
+            table.Add(new TransliterateVM { OrigLetter = "\u00C4", TransLetter = "A" });
+            table.Add(new TransliterateVM { OrigLetter = "\u00C4", TransLetter = "Ae" });
+            try
+            {
+                table.UpdateCustomDictionary();
+                Assert.Equal("Aenna", Transliterate.Unidecode("\u00C4nna"));
+            }
+            finally
+            {
+                Transliterate.dictionaryOverride.Clear();
+            }
+        }
     }
 }

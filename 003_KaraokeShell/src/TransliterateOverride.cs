@@ -66,10 +66,9 @@ namespace KaraokeShell
             {
                 if (!vm.OrigLetter.IsEmpty())
                 {
-                    // Only the first character of OrigLetter is used as the key. Two entries with
-                    // the same first character make Add throw, and the dictionary is left partly
-                    // filled.
-                    Transliterate.dictionaryOverride.Add(vm.OrigLetter[0],vm.TransLetter);
+                    // Only the first character of OrigLetter is used as the key. Of two entries with
+                    // the same first character, the later one wins.
+                    Transliterate.dictionaryOverride[vm.OrigLetter[0]] = vm.TransLetter;
                 }
             }
         }
