@@ -392,8 +392,7 @@ namespace KaraokeShell
                         library.UseTransliterate = library.mediaLibrary.GetBool("UseTransliterate");
                         library.UseSortAs = library.mediaLibrary.GetBool("UseSortAs");
                         library.SortAsPrefixes = library.mediaLibrary.GetString("SortAsPrefixes");
-                        Create(library);
-                        libraryAdded = true;
+                        libraryAdded = Create(library);
                     }
                 }
             }
@@ -411,7 +410,7 @@ namespace KaraokeShell
             // is created.
             if (App.config.libraryCount > 0 && App.config.libraryCount <= Count)
             {
-                App.WriteLog(App.Trans("Library limit reached!"));
+                App.logWriter.DisplayLog(App.Trans("Library limit reached!"));
                 return false;
             }
 

@@ -112,9 +112,12 @@ namespace KaraokeShell
 
             if (isNewLibrary)
             {
-                // Create new library
-                library.mediaLibrary = new MediaLibrary(false,library);
-                App.libraries.Create(library);
+                // Create new library; LibraryVM.Create opens its database only once the licence's
+                // library count allows it, so a refused library gets no database and no row
+                if (!App.libraries.Create(library))
+                {
+                    return;
+                }
             }
 
             // Update library
