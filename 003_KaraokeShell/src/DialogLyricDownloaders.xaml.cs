@@ -161,6 +161,7 @@ namespace KaraokeShell {
                     XmlNode impNode = root.OwnerDocument.ImportNode(xd.DocumentElement, true);
                     root.AppendChild(impNode);
                     App.config.configXml.Save(App.config.configFile);
+                    App.config.LoadLyricDownloaders();
                     if (System.Windows.Interop.ComponentDispatcher.IsThreadModal) {
                         this.DialogResult = true;
                     }
@@ -188,8 +189,8 @@ namespace KaraokeShell {
                     }
 
                     App.config.configXml.Save(App.config.configFile);
-                    // The in-memory dictionary is reloaded only on this edit path, so the new name
-                    // and values are picked up.
+                    // The in-memory dictionary is reloaded, so the new name and values are picked
+                    // up.
                     App.config.LoadLyricDownloaders();
                     if (System.Windows.Interop.ComponentDispatcher.IsThreadModal) {
                         this.DialogResult = true;
@@ -256,7 +257,7 @@ namespace KaraokeShell {
                 string insertText = (sender as MenuItem).Tag.ToString();
                 int index = tb.SelectionStart;
                 // The macro goes in at the caret; any selected text is kept, not replaced. The
-                // caret is then moved past the insert, e.g. caret 3 plus "%song%" (6 chars) gives
+                // caret is then moved past the insert, e.g. caret 3 plus "{Song}" (6 chars) gives
                 // 9.
                 tb.Text = tb.Text.Insert(index, insertText);
                 tb.SelectionStart = lastSel + insertText.Length;

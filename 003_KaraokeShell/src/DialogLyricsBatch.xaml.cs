@@ -87,6 +87,7 @@ namespace KaraokeShell
             // until the tool finishes.
             if (this.tabEntityOnly.IsEnabled && this.tabEntityOnly.IsSelected)
             {
+                downloader.isTestMode = (this.cbTestMode.IsChecked == true);
                 downloader.DownloadLyrics(entityKey, entityName, this.txtArtist.Text, this.txtSong.Text);
             }
             else
