@@ -139,6 +139,7 @@ namespace KaraokeShell
 			{
 				o.IsAffected = false;
 				newName = renameArtist ? o.OriginalArtist : o.OriginalName;
+				o.RenamedAs = newName;
 				try
 				{
 					if ((bool)rbReplace.IsChecked)
@@ -244,6 +245,7 @@ namespace KaraokeShell
 				waitProcess.Owner = this;
 				waitProcess.ShowDialog();
 				this._affectedList.Clear();
+				this.DialogResult = true;
 			}			
 		}
 		#endregion
