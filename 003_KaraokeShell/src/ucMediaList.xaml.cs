@@ -183,10 +183,10 @@ namespace KaraokeShell
                 {
                     parent.selectedEntity = (MediaEntityVM)lwMediaList.SelectedItems[i];
                     App.mediaLibrary.ChangeFavorities(parent.selectedEntity.entityKey.ToString(), 1);
-                    // The node's media are reloaded once for each selected item, after each
-                    // favourite change.
-                    parent.libraryTree.LoadTreeNodeMedias(true);
                 }
+                // The node's media are reloaded once, after every selected item is marked, as a
+                // reload clears the selection.
+                parent.libraryTree.LoadTreeNodeMedias(true);
             }
         }
 
