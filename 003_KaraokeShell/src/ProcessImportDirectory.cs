@@ -111,7 +111,7 @@ namespace KaraokeShell
 						
 						// With copyFolders off, subfolder files are imported flat under the
 						// current parent.
-						if(nParentKey > 0){
+						if(nParentKey >= 0){
 							ImportDirectory(nParentKey, subLibPath, subFolderList[i]);
 						}
 					}
