@@ -467,7 +467,7 @@ namespace KaraokeShell
             // further page exists.
             btnNext.IsEnabled = (parent.selectedNodeData.CurrentPos + parent.selectedNodeData.DisplayCount < parent.selectedNodeData.TotalCount);
 
-            btnFilter.IsEnabled = cbPageSelector.Items.Count > 0;
+            btnFilter.IsEnabled = cbPageSelector.Items.Count > 0 || !parent.selectedNodeData.Filter.IsEmpty();
 
             btnPageCount.IsEnabled = cbPageSelector.Items.Count > 0;
 
