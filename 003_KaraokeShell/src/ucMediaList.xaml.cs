@@ -183,10 +183,10 @@ namespace KaraokeShell
                 {
                     parent.selectedEntity = (MediaEntityVM)lwMediaList.SelectedItems[i];
                     App.mediaLibrary.ChangeFavorities(parent.selectedEntity.entityKey.ToString(), 1);
-                    // The node's media are reloaded once for each selected item, after each
-                    // favourite change.
-                    parent.libraryTree.LoadTreeNodeMedias(true);
                 }
+                // The node's media are reloaded once, after every selected item is marked, as a
+                // reload clears the selection.
+                parent.libraryTree.LoadTreeNodeMedias(true);
             }
         }
 
@@ -467,7 +467,7 @@ namespace KaraokeShell
             // further page exists.
             btnNext.IsEnabled = (parent.selectedNodeData.CurrentPos + parent.selectedNodeData.DisplayCount < parent.selectedNodeData.TotalCount);
 
-            btnFilter.IsEnabled = cbPageSelector.Items.Count > 0;
+            btnFilter.IsEnabled = cbPageSelector.Items.Count > 0 || !parent.selectedNodeData.Filter.IsEmpty();
 
             btnPageCount.IsEnabled = cbPageSelector.Items.Count > 0;
 
