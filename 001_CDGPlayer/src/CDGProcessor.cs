@@ -94,7 +94,7 @@ namespace CDGPlayer
             {
                 CloseFile();
 
-                cdgFile = new FileStream(fileName, FileMode.Open);
+                cdgFile = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 cdgFileSize = cdgFile.Length;
                 Array.Clear(m_aCLUT, 0, CDG_COLOR_TABLE_SIZE);
                 m_intPresetColor = 0;
@@ -212,7 +212,7 @@ namespace CDGPlayer
             return true;
         }
 
-        private void CloseFile()
+        public void CloseFile()
         {
             try
             {
@@ -486,7 +486,8 @@ namespace CDGPlayer
         private void CreateBitmap()
         {
             int intColor = 0;
-            int intTransparentColor = -1;
+            // 0 means none: opaque colours all have alpha FF, so none of them equals 0.
+            int intTransparentColor = 0;
 
             // The -t option uses the disc's transparent colour only once one is set. The -f option
             // forces one, falling back to entry 0.

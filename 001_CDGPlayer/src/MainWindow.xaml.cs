@@ -30,6 +30,14 @@ namespace CDGPlayer
             {
                 Directory.CreateDirectory(tempPath);
             }
+
+            // -t and -f need a transparent window, which can only be set before it is shown.
+            if (Array.Exists(Environment.GetCommandLineArgs(), a => a.ToUpper().StartsWith("-T") || a.ToUpper().StartsWith("-F")))
+            {
+                this.WindowStyle = WindowStyle.None;
+                this.AllowsTransparency = true;
+                this.Background = System.Windows.Media.Brushes.Transparent;
+            }
         }
 
         private void DeleteTempFiles()
@@ -68,8 +76,11 @@ namespace CDGPlayer
         {
             try
             {
-                // Clearing first keeps files from an earlier bundle out of this one. Only
+                // Clearing first keeps files from an earlier bundle out of this one. The previous
+                // song's media and CDG file are released first so their files can be deleted. Only
                 // top-level files are deleted, and errors are only logged.
+                oMedia.Close();
+                cdgParser.CloseFile();
                 DeleteTempFiles();
                 if (Path.GetExtension(txtCDGFile.Text).ToUpper() == ".ZIP")
                 {
@@ -94,7 +105,7 @@ namespace CDGPlayer
                                     mp3File = Path.Combine(tempPath, zEntry.FileName);
                                     break;
                             }
-                            zEntry.Extract(tempPath);
+                            zEntry.Extract(tempPath, ExtractExistingFileAction.OverwriteSilently);
                         }
                     }
                 }
@@ -237,6 +248,7 @@ namespace CDGPlayer
             if (batchMode)
             {
                 Console.WriteLine(errorMessage);
+                this.Close();
             }
             else
             {
