@@ -259,9 +259,8 @@ namespace XmlConfigEdit
         
 
         /// <summary>
-        /// The Type attribute picks the editor. A missing or unknown type falls back to STRING. The
-        /// RANGE and SPINNER cases call Convert.ToInt64 on the inner text, so a value that is not
-        /// an integer throws out of this method.
+        /// The Type attribute picks the editor. A missing or unknown type falls back to STRING. A
+        /// RANGE or SPINNER value that is not an integer shows as 0.
         /// </summary>
         private void LoadConfigGroupParams(string xPath, XmlNode subNode, StackPanel panel)
         {
@@ -305,7 +304,7 @@ namespace XmlConfigEdit
                         RangeEditor rangeCtrl = new RangeEditor();
                         rangeCtrl.RangeMin = Utils.GetAttributeAsNumeric(subNode, "Min");
                         rangeCtrl.RangeMax = Utils.GetAttributeAsNumeric(subNode, "Max");
-                        rangeCtrl.RangeVal = Convert.ToInt64(subNode.InnerText);
+                        rangeCtrl.RangeVal = rangeCtrl.Converter<long>(subNode.InnerText, 0);
                         ctrl = rangeCtrl;
                         break;
 
@@ -314,7 +313,7 @@ namespace XmlConfigEdit
                         spinCtrl.RangeMin = Utils.GetAttributeAsNumeric(subNode, "Min");
                         spinCtrl.RangeMax = Utils.GetAttributeAsNumeric(subNode, "Max");
                         spinCtrl.RangeStep = Utils.GetAttributeAsNumeric(subNode, "Step");
-                        spinCtrl.RangeVal = Convert.ToInt64(subNode.InnerText);
+                        spinCtrl.RangeVal = spinCtrl.Converter<long>(subNode.InnerText, 0);
                         ctrl = spinCtrl;
                         break;
 
@@ -339,8 +338,8 @@ namespace XmlConfigEdit
 
                     case "LIST":
                         ListEditor listCtrl = new ListEditor();
-                        listCtrl.Text = subNode.InnerText;
                         listCtrl.listDelimiter = Utils.GetAttribute(subNode, "Delimiter");
+                        listCtrl.Text = subNode.InnerText;
                         ctrl = listCtrl;
                         break;
 
@@ -441,7 +440,6 @@ namespace XmlConfigEdit
                         {
                             this.fieldTypeEditFlyout.Header = ctrl.controlLabel;
                              this.typeEditor.Init(ctrl);
-                             this.typeEditor.cbTypes.Text = ctrl.paramType;
 
                             this.fieldTypeEditFlyout.IsOpen = true;
                         }

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -28,10 +29,13 @@ namespace XmlConfigEdit
         {
             controlEditor = editor;
             txtName.Text = controlEditor.nodeName;
-            // The selection is cleared first, so setting the text always raises SelectionChanged
-            // and builds the type panel for this editor, even when the type is the same as before.
+            // The selection and the previous field's panel are cleared first, so selecting the type
+            // (stored in upper case) always raises SelectionChanged and builds the type panel for
+            // this editor, even when the type is the same as before.
             cbTypes.SelectedIndex = -1;
-            cbTypes.Text = controlEditor.paramType;
+            spTypeParams.Children.Clear();
+            typeParams = null;
+            cbTypes.SelectedItem = cbTypes.Items.Cast<ComboBoxItem>().FirstOrDefault(i => string.Equals((string)i.Content, controlEditor.paramType, StringComparison.OrdinalIgnoreCase));
             txtDescription.Text = controlEditor.paramDesc;
         }
 
