@@ -68,6 +68,16 @@ namespace MahApps.Metro.Controls
 
         public MetroWindow()
         {
+            // Background and text take the current theme's brushes, following later theme changes.
+            // Until a style is applied, the default one is put into the application's resources.
+            var app = Application.Current;
+            if (app != null && !app.Resources.Contains("WhiteColorBrush"))
+            {
+                var style = ThemeManager.DetectAppStyle(app);
+                ThemeManager.ChangeAppStyle(app, style.Item2, style.Item1);
+            }
+            SetResourceReference(BackgroundProperty, "WhiteColorBrush");
+            SetResourceReference(ForegroundProperty, "BlackColorBrush");
             Loaded += (s, e) =>
             {
                 if (WindowTransitionsEnabled && layers != null)
@@ -180,6 +190,8 @@ namespace MahApps.Metro.Controls
                 "<DockPanel><ContentPresenter DockPanel.Dock='Top' ContentSource='Header' Margin='10' TextElement.FontSize='20' />" +
                 "<ContentPresenter Margin='10' /></DockPanel></Border></ControlTemplate>");
             Background = SystemColors.WindowBrush;
+            // Keeps the system text colour on this light panel, whatever the window's theme.
+            Foreground = SystemColors.ControlTextBrush;
             ApplyPosition();
         }
 
