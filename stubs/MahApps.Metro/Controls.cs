@@ -78,6 +78,14 @@ namespace MahApps.Metro.Controls
             }
             SetResourceReference(BackgroundProperty, "WhiteColorBrush");
             SetResourceReference(ForegroundProperty, "BlackColorBrush");
+            // Labels, check boxes and radio buttons take the text colour of the control they are in
+            // (the window's on its own background) instead of the system's black.
+            foreach (Type type in new[] { typeof(Label), typeof(CheckBox), typeof(RadioButton) })
+            {
+                var textStyle = new Style(type);
+                textStyle.Setters.Add(new Setter(ForegroundProperty, new System.Windows.Data.Binding("Foreground") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(Control), 1) }));
+                Resources[type] = textStyle;
+            }
             Loaded += (s, e) =>
             {
                 if (WindowTransitionsEnabled && layers != null)
