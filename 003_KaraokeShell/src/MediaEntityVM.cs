@@ -443,7 +443,11 @@ namespace KaraokeShell
             dbUpdate.AddText("Description", this.artistName);
             dbUpdate.AddText("DescriptionTL", this.artistNameTL);
             dbUpdate.AddText("SortAs", this.sortAs);
-            dbUpdate.AddText("Address", App.selectedLibrary.GetLibraryRelativePath(this.mediaPath));
+            // Read leaves mediaPath empty when the file is not found; the stored address is kept.
+            if (!this.mediaPath.IsEmpty())
+            {
+                dbUpdate.AddText("Address", App.selectedLibrary.GetLibraryRelativePath(this.mediaPath));
+            }
             dbUpdate.AddText("MediaType", this.mediaType);
             dbUpdate.AddText("MediaTheme", this.mediaTheme);
             dbUpdate.AddRaw("Favorite", this.isFavorite ? "1" : "0");
