@@ -338,10 +338,21 @@ namespace KaraokeShell
                 return false;
             }
 
-            bool returnValue = ExecuteData(string.Format(@"INSERT INTO Entity (ParentKey, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams)
-                                                    SELECT {1}, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams
+            // The copy takes the path of the folder it is copied to, as PopulateLibraryPath gives it.
+            SQLiteCommand copyCommand = new SQLiteCommand(string.Format(@"INSERT INTO Entity (ParentKey, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams, LibraryPath)
+                                                    SELECT {1}, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams, @LibraryPath
                                                       FROM Entity
-                                                     WHERE EntityKey = {0}", copyEntityKey, copyToFolderKey));
+                                                     WHERE EntityKey = {0}", copyEntityKey, copyToFolderKey), sqConnection);
+            copyCommand.Parameters.AddWithValue("@LibraryPath", GetLibraryPath(copyToFolderKey, true));
+            bool returnValue = false;
+            try
+            {
+                returnValue = copyCommand.ExecuteNonQuery() >= 0;
+            }
+            catch (Exception ex)
+            {
+                App.logWriter.WriteLog(String.Format("SQL execute error : {0}\r\n{1}", ex.Message, copyCommand.CommandText));
+            }
 
             if (App.config.libraryLimit > 0)
             {
