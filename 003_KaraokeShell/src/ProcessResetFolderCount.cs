@@ -50,9 +50,10 @@ namespace KaraokeShell
                     }
                 }
                 StatusMessage(libPath);
-
-                mediaLibrary.ExecuteData(String.Format("UPDATE Entity SET HitCount = {0} WHERE EntityKey = {1}", result, parentKey));
             }
+
+            // Written also for a folder without rows, so an emptied folder gets zero.
+            mediaLibrary.ExecuteData(String.Format("UPDATE Entity SET HitCount = {0} WHERE EntityKey = {1}", result, parentKey));
             return result;
         }
     }
