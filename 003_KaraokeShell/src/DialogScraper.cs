@@ -109,6 +109,12 @@ namespace KaraokeShell
             // Test mode is set on the shared scraper before either path runs, so ScrapEntity sees
             // it as well.
             scraper.isTestMode = cbTestMode.IsChecked.GetValueOrDefault() == true;
+            // The update flags are set here for both paths; the folder path must have them before
+            // ShowDialog, because the worker thread starts once the wait dialog is shown.
+            scraper.isUpdateWiki = cbUpdateWiki.IsChecked.GetValueOrDefault() == true;
+            scraper.isUpdateImage = cbUpdateImage.IsChecked.GetValueOrDefault() == true;
+            scraper.isUpdateWikiNewOnly = cbUpdateWikiOnlyNew.IsChecked.GetValueOrDefault() == true;
+            scraper.isUpdateImageNewOnly = cbUpdateImageOnlyNew.IsChecked.GetValueOrDefault() == true;
 
             // The Entity tab is used when it is selected. The Folders path needs a method chosen
             // in cbMethods first.
@@ -134,14 +140,12 @@ namespace KaraokeShell
                     scraperName = cbScrapers.Text, 
                     scrapMethod = scrapMethod,
                     nameFormat = txtNameFormat.Text,
-                    isScrapNewOnesOnly = cbUpdateWikiOnlyNew.IsChecked.GetValueOrDefault() == true,
+                    // Entities scraped before are skipped only when a "new ones only" box is
+                    // ticked and neither "update" box would write to them.
+                    isScrapNewOnesOnly = (scraper.isUpdateWikiNewOnly || scraper.isUpdateImageNewOnly) && !scraper.isUpdateWiki && !scraper.isUpdateImage,
                     isStopOnFailure = cbStopOnFailure.IsChecked.GetValueOrDefault() == true,
                     scraper = scraper
                 };
-                // These flags must be set before ShowDialog, because the worker thread starts once
-                // the wait dialog is shown and reads the scraper from then on.
-                scraper.isUpdateWiki = cbUpdateWiki.IsChecked.GetValueOrDefault() == true;
-                scraper.isUpdateImage = cbUpdateImage.IsChecked.GetValueOrDefault() == true;
 
                 dialogWaiter.Owner = this;
                 dialogWaiter.ShowDialog();
@@ -151,9 +155,9 @@ namespace KaraokeShell
 
             // Display log window in tester mode
             if (scraper.isTestMode) {
-                // This cast throws if Owner is set to something other than a LibraryTree. It
-                // yields null only when no owner is set.
-                var mainWindow = (LibraryTree)Owner;
+                // Started from the Wiki box of the song or folder dialog, the owner is that
+                // dialog and the LibraryTree is its owner.
+                var mainWindow = (Owner as LibraryTree) ?? (Owner?.Owner as LibraryTree);
                 if (mainWindow != null) {
                     mainWindow.MenuLogFile_Click(null, null);
                 }

@@ -10,7 +10,7 @@ namespace KaraokeShell
 {
     /// <summary>
     /// The scraper tools, keyed by name. Each sits in its own folder under the scrapers path as
-    /// &lt;Name&gt;\&lt;Name&gt;.exe, takes "artist" ["album"] and writes scraped.xml, and the image
+    /// &lt;Name&gt;\&lt;Name&gt;.exe, takes "artist" ["album"] (MusicBrainzFanArt ["song"]) and writes scraped.xml, and the image
     /// that file's &lt;image&gt; names, in its working folder (outputPath).
     /// </summary>
     public class Scrapers : Dictionary<string, Scraper>
@@ -20,6 +20,8 @@ namespace KaraokeShell
         public bool isTestMode = false;
         public bool isUpdateWiki = true;
         public bool isUpdateImage = true;
+        public bool isUpdateWikiNewOnly = false;
+        public bool isUpdateImageNewOnly = false;
 
         // Results of the last ExecScraper
         public string resultXML = "";
@@ -138,9 +140,19 @@ namespace KaraokeShell
         /// </summary>
         public bool ScrapEntity(string scraperName, long entityKey, string libPath, string entityType, string param1, string param2 = "", string param3 = "")
         {
+            // MusicBrainzFanArt takes "artist" ["song"] (its usage), so a folder's album is not
+            // passed to it.
+            if (scraperName == "MusicBrainzFanArt" && entityType == "folder")
+                param2 = "";
             if (!ExecScraper(scraperName, param1, param2, param3))
             {
                 App.logWriter.WriteLog("Scraping [{0}] failed : {1}".FormatWith(libPath, lastErrorMessage));
+                return false;
+            }
+            // An answer with no artist (LastFM's for an unknown artist or album) is no result.
+            if (Field("artist", "").IsEmpty())
+            {
+                App.logWriter.WriteLog("Scraping [{0}] found nothing :\r\n{1}".FormatWith(libPath, resultXML));
                 return false;
             }
 
@@ -152,7 +164,9 @@ namespace KaraokeShell
 
             try
             {
-                if (isUpdateWiki)
+                // An entity without a Wiki row is new; the "new ones only" flags act on those alone.
+                bool isNew = !App.mediaLibrary.GetWiki(entityKey);
+                if (isUpdateWiki || (isUpdateWikiNewOnly && isNew))
                 {
                     // Read first, so lyrics and the fields this scraper does not give are kept.
                     WikiVM wiki = new WikiVM();
@@ -166,7 +180,7 @@ namespace KaraokeShell
                     wiki.Update();
                 }
 
-                if (isUpdateImage && isImageDownloaded)
+                if ((isUpdateImage || (isUpdateImageNewOnly && isNew)) && isImageDownloaded)
                 {
                     // Named and sized as ucEntityImage.CopyToLibrary names and sizes a logo.
                     MediaEntityVM entity = new MediaEntityVM();
