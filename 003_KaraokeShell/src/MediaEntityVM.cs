@@ -276,6 +276,15 @@ namespace KaraokeShell
                 // Overwrite is false, so copying a file whose name already exists in that folder
                 // throws.
                 File.Copy(sourceFile, relativePath, false);
+                // Files sharing the base name are copied along unless already there, as the
+                // import's "Copy files with same name" does, e.g. song.cdg brings song.mp3.
+                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(sourceFile), Path.GetFileNameWithoutExtension(sourceFile) + ".*"))
+                {
+                    if (!File.Exists(Path.Combine(Path.GetDirectoryName(relativePath), Path.GetFileName(file))))
+                    {
+                        File.Copy(file, Path.Combine(Path.GetDirectoryName(relativePath), Path.GetFileName(file)), false);
+                    }
+                }
             }
             this.mediaPath = relativePath;
             App.WriteLog(string.Format("File written to library, library path : {0}", relativePath));
@@ -443,7 +452,11 @@ namespace KaraokeShell
             dbUpdate.AddText("Description", this.artistName);
             dbUpdate.AddText("DescriptionTL", this.artistNameTL);
             dbUpdate.AddText("SortAs", this.sortAs);
-            dbUpdate.AddText("Address", App.selectedLibrary.GetLibraryRelativePath(this.mediaPath));
+            // Read leaves mediaPath empty when the file is not found; the stored address is kept.
+            if (!this.mediaPath.IsEmpty())
+            {
+                dbUpdate.AddText("Address", App.selectedLibrary.GetLibraryRelativePath(this.mediaPath));
+            }
             dbUpdate.AddText("MediaType", this.mediaType);
             dbUpdate.AddText("MediaTheme", this.mediaTheme);
             dbUpdate.AddRaw("Favorite", this.isFavorite ? "1" : "0");
