@@ -257,9 +257,9 @@ namespace KaraokeShell
 
         /// <summary>
         /// Returns true when execution succeeds, whatever the number of rows affected.
-        /// Multi-statement strings run together.
+        /// Multi-statement strings run together. Values given as parameters are bound by name.
         /// </summary>
-        public bool ExecuteData(string sqlQuery)
+        public bool ExecuteData(string sqlQuery, params SQLiteParameter[] parameters)
         {
             try
             {
@@ -269,6 +269,7 @@ namespace KaraokeShell
                 }
 
                 SQLiteCommand myCommand = new SQLiteCommand(sqlQuery, sqConnection);
+                myCommand.Parameters.AddRange(parameters);
                 myCommand.ExecuteNonQuery();
                 return true;
             }

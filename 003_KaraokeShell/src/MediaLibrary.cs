@@ -340,20 +340,10 @@ namespace KaraokeShell
             }
 
             // The copy takes the path of the folder it is copied to, as PopulateLibraryPath gives it.
-            SQLiteCommand copyCommand = new SQLiteCommand(string.Format(@"INSERT INTO Entity (ParentKey, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams, LibraryPath)
+            bool returnValue = ExecuteData(string.Format(@"INSERT INTO Entity (ParentKey, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams, LibraryPath)
                                                     SELECT {1}, EntityType,  Name, Description, Address, MediaType,  Logo,  Template,  Background, AddedDate,  PlayedDate, HitCount, Favorite, Player, PlayerParams, @LibraryPath
                                                       FROM Entity
-                                                     WHERE EntityKey = {0}", copyEntityKey, copyToFolderKey), sqConnection);
-            copyCommand.Parameters.AddWithValue("@LibraryPath", GetLibraryPath(copyToFolderKey, true));
-            bool returnValue = false;
-            try
-            {
-                returnValue = copyCommand.ExecuteNonQuery() >= 0;
-            }
-            catch (Exception ex)
-            {
-                App.logWriter.WriteLog(String.Format("SQL execute error : {0}\r\n{1}", ex.Message, copyCommand.CommandText));
-            }
+                                                     WHERE EntityKey = {0}", copyEntityKey, copyToFolderKey), new SQLiteParameter("@LibraryPath", GetLibraryPath(copyToFolderKey, true)));
 
             if (App.config.libraryLimit > 0)
             {
@@ -1114,10 +1104,8 @@ namespace KaraokeShell
                                            VALUES({entityKey}, '{EscapeSQLData(resultLyric)}')";
             }
             // Keeps Entity.HasLyrics in step with the lyrics, as WikiVM.Update does, for the lyrics badge.
-            SQLiteCommand hasLyricsCommand = new SQLiteCommand("UPDATE Entity SET HasLyrics = @HasLyrics WHERE EntityKey = @EntityKey", sqConnection);
-            hasLyricsCommand.Parameters.AddWithValue("@HasLyrics", resultLyric.IsEmpty() ? 0 : 1);
-            hasLyricsCommand.Parameters.AddWithValue("@EntityKey", entityKey);
-            return ExecuteData(sql) && hasLyricsCommand.ExecuteNonQuery() >= 0;
+            return ExecuteData(sql) && ExecuteData("UPDATE Entity SET HasLyrics = @HasLyrics WHERE EntityKey = @EntityKey",
+                new SQLiteParameter("@HasLyrics", resultLyric.IsEmpty() ? 0 : 1), new SQLiteParameter("@EntityKey", entityKey));
         }
     }
 }
