@@ -69,6 +69,22 @@ namespace KaraokeShell
 		}
 
 		//--------------------------------------
+		// Copies the files sharing sourceFile's base name into targetDir, e.g. song.cdg brings
+		// song.mp3; files already there are kept.
+		//--------------------------------------
+		public static void CopySameNameFiles(string sourceFile, string targetDir)
+		{
+			foreach (string file in Directory.GetFiles(Path.GetDirectoryName(sourceFile), Path.GetFileNameWithoutExtension(sourceFile) + ".*"))
+			{
+				string targetFile = Path.Combine(targetDir, Path.GetFileName(file));
+				if (!File.Exists(targetFile))
+				{
+					File.Copy(file, targetFile);
+				}
+			}
+		}
+
+		//--------------------------------------
 		// 파일명에 슬래시를 바꾸고, 파일:/// 를 추가
 		//--------------------------------------
 		public static string FileToURL(string filePath)

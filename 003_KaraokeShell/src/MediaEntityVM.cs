@@ -276,15 +276,9 @@ namespace KaraokeShell
                 // Overwrite is false, so copying a file whose name already exists in that folder
                 // throws.
                 File.Copy(sourceFile, relativePath, false);
-                // Files sharing the base name are copied along unless already there, as the
-                // import's "Copy files with same name" does, e.g. song.cdg brings song.mp3.
-                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(sourceFile), Path.GetFileNameWithoutExtension(sourceFile) + ".*"))
-                {
-                    if (!File.Exists(Path.Combine(Path.GetDirectoryName(relativePath), Path.GetFileName(file))))
-                    {
-                        File.Copy(file, Path.Combine(Path.GetDirectoryName(relativePath), Path.GetFileName(file)), false);
-                    }
-                }
+                // Files sharing the base name are copied along, as the import's "Copy files with
+                // same name" does.
+                FileUtils.CopySameNameFiles(sourceFile, Path.GetDirectoryName(relativePath));
             }
             this.mediaPath = relativePath;
             App.WriteLog(string.Format("File written to library, library path : {0}", relativePath));

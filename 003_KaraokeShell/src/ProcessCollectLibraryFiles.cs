@@ -99,14 +99,8 @@ namespace KaraokeShell
 											File.Copy(libEntity.Address, destFilePath);
 										}
 										// Files sharing the base name are copied along, as the import's
-										// "Copy files with same name" does, e.g. song.cdg brings song.mp3.
-										foreach(string file in Directory.GetFiles(origFilePath, Path.GetFileNameWithoutExtension(libEntity.Address) + ".*"))
-										{
-											if(!File.Exists(Path.Combine(destLibFilePath, Path.GetFileName(file))))
-											{
-												File.Copy(file, Path.Combine(destLibFilePath, Path.GetFileName(file)));
-											}
-										}
+										// "Copy files with same name" does.
+										FileUtils.CopySameNameFiles(libEntity.Address, destLibFilePath);
 										
 										collectedFileCount++;
 										
