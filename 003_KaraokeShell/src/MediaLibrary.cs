@@ -34,7 +34,7 @@ namespace KaraokeShell
 
             if (string.IsNullOrWhiteSpace(Library.FullPath) || (_isWebAccess && !Library.IsIncluded))
             {
-                libraryDB = "Empty.db";     // Empty library
+                libraryDB = Path.Combine(App.config.exePath, "Empty.db");     // Empty library
             }
 
             OpenDB(libraryDB);
@@ -578,7 +578,7 @@ namespace KaraokeShell
                     nameQuery = $" OR e.NameTL LIKE '%{safeKeyWord}%' {collateName} OR e.DescriptionTL LIKE '%{safeKeyWord}%' {collateName}";
                 }
 
-                if (participant.searchInCurrent && participant.prevFolderKey > 0)
+                if (participant.searchInCurrent && participant.prevFolderKey > 0 && participant.prevLibraryKey == Library.LibraryKey)
                 {
                     participant.lastSearchPath = GetEntityFullPath(participant.prevFolderKey);
                     entityQuery = $" e.LibraryPath like '{EscapeSQLData(participant.lastSearchPath)}%' ";

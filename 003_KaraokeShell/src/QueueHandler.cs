@@ -425,7 +425,6 @@ namespace KaraokeShell
 
         public static void ShowVoteWindow()
         {
-            App.isManuallyStoped = true;
             StopPlay();
             if (App.queueHandler.entitiesQueue.Count < 1) return;
             //show popup
@@ -507,7 +506,7 @@ namespace KaraokeShell
                     {
                         if (queue.qStatus == (int)Enums.QueueStatus.Played) continue;
 
-                        MediaLibrary entityLibrary = App.libraries.GetLibrary(queue.libraryKey).mediaLibrary;
+                        MediaLibrary entityLibrary = new MediaLibrary(true, App.libraries.GetLibrary(queue.libraryKey));
                         if(!entityLibrary.LoadEntity(queue.entityKey))
                         {
                             continue;

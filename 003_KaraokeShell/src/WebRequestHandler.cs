@@ -300,6 +300,7 @@ namespace KaraokeShell
                         if (!QueueHandler.isVoting)
                         {
                             QueueHandler.isVoting = true;
+                            App.isManuallyStoped = true;
                             QueueHandler.ShowVoteWindow();
                         }
                         ReDirect("adminpage");
