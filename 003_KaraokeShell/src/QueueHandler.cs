@@ -502,11 +502,17 @@ namespace KaraokeShell
                     mediaLibrary.ExportConfigNodeToXMLFile(xmlWriter);
                     mediaLibrary.ExportNavigaitonNodeToXMLFile(xmlWriter);
 
+                    // one connection of this request's own for each library the queue holds songs of
+                    Dictionary<int, MediaLibrary> entityLibraries = new Dictionary<int, MediaLibrary>();
                     foreach (QueueEntity queue in entitiesQueue)
                     {
                         if (queue.qStatus == (int)Enums.QueueStatus.Played) continue;
 
-                        MediaLibrary entityLibrary = new MediaLibrary(true, App.libraries.GetLibrary(queue.libraryKey));
+                        MediaLibrary entityLibrary;
+                        if (!entityLibraries.TryGetValue(queue.libraryKey, out entityLibrary))
+                        {
+                            entityLibrary = entityLibraries[queue.libraryKey] = new MediaLibrary(true, App.libraries.GetLibrary(queue.libraryKey));
+                        }
                         if(!entityLibrary.LoadEntity(queue.entityKey))
                         {
                             continue;
