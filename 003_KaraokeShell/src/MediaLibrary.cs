@@ -259,7 +259,7 @@ namespace KaraokeShell
                 switch (participant.viewAs)
                 {
                     case "SONG":
-                        if (folderKey != participant.prevFolderKey)
+                        if (folderKey != participant.prevFolderKey || Library.LibraryKey != participant.prevLibraryKey)
                         {
                             participant.lastSearchPath = GetEntityFullPath(folderKey);
                         }
