@@ -164,9 +164,9 @@ namespace CDGPlayer
                 foreach (var a in args)
                 {   // -P"file"   -t  -f
                     // Every argument, including the program path, is matched on its first two
-                    // characters without regard to case. The path follows -p directly, with quotes
-                    // and spaces trimmed, e.g. -p"song.zip".
-                    param = a.Substring(0, 2).ToUpper();
+                    // characters without regard to case; a shorter one matches none. The path
+                    // follows -p directly, with quotes and spaces trimmed, e.g. -p"song.zip".
+                    param = a.Length < 2 ? a : a.Substring(0, 2).ToUpper();
                     switch (param)
                     {
                         case "-P":
@@ -186,6 +186,7 @@ namespace CDGPlayer
                 {
                     Console.WriteLine("cdgplayer.exe -p{Path} [-t/-f]");
                     this.Close();
+                    return;
                 }
 
                 // Hides the toolbar and goes full screen and topmost with no cursor. batchMode

@@ -107,6 +107,11 @@ namespace LastFM
                 Console.WriteLine("Downloading artist info failed : {0}", ex.Message);
                 rtn = 1;
             }
+            finally
+            {
+                if (xmlWriter != null)
+                    xmlWriter.Close();
+            }
 
             return rtn;
         }
@@ -159,6 +164,11 @@ namespace LastFM
             {
                 Console.WriteLine("Downloading album info failed : {0}", ex.Message);
                 rtn = 1;
+            }
+            finally
+            {
+                if (xmlWriter != null)
+                    xmlWriter.Close();
             }
 
             return rtn;

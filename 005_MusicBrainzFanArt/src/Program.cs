@@ -65,7 +65,7 @@ namespace MusicBrainzFanArt
                     new XAttribute("source", "MusicBrainz"),
                     new XAttribute("type", "Artist"),
                     new XElement("artist", arName),
-                    new XElement("url", string.Format("https://musicbrainz.org/search?query={0}&type=artist", arName)),
+                    new XElement("url", string.Format("https://musicbrainz.org/search?query={0}&type=artist", Uri.EscapeDataString(arName))),
                     new XElement("image", wikiImage),
                     new XElement("wiki", new XCData(wiki)),
                     new XElement("tags", wikitag)
@@ -184,6 +184,7 @@ namespace MusicBrainzFanArt
             catch (Exception ex)
             {
                 Console.WriteLine("Downloading image failed : {0}", ex.Message);
+                wikiImage = string.Empty;
             }
         }
     }
