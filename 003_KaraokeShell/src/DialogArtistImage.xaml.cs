@@ -64,7 +64,7 @@ namespace KaraokeShell
 				if(cbUpdateAll.IsChecked == true)
 					App.mediaLibrary.ExecuteData("UPDATE Entity Set Logo='{0}' WHERE EntityType = 1 AND Description = '{1}' COLLATE NOCASE ".FormatWith(SqlText(imageFile), SqlText(mediaEntity.artistName)));
 				else
-					App.mediaLibrary.ExecuteData("UPDATE Entity Set Logo='{0}' WHERE EntityType = 1 AND Description = '{1}' AND LibraryPath LIKE '{2}%' COLLATE NOCASE ".FormatWith(SqlText(imageFile), SqlText(mediaEntity.artistName), SqlText(mediaEntity.libraryPath)));
+					App.mediaLibrary.ExecuteData("UPDATE Entity Set Logo='{0}' WHERE EntityType = 1 AND Description = '{1}' COLLATE NOCASE AND LibraryPath LIKE '{2}%' COLLATE NOCASE ".FormatWith(SqlText(imageFile), SqlText(mediaEntity.artistName), SqlText(mediaEntity.libraryPath)));
 				// Folder rows are matched by Name against the artist name, in every library
 				// regardless of the scope chosen above.
 				if(cbFoldersAlso.IsChecked == true)

@@ -123,6 +123,7 @@ namespace KaraokeShell
 			catch(Exception e1)
 			{
 				App.WriteLog("Template image save error : {0}".FormatWith(e1.Message));
+				return;
 			}
 			this.Close();
 		}

@@ -115,7 +115,7 @@ namespace KaraokeShell
             {
                 var fileInfo = new FileInfo(App.selectedLibrary.GetLibraryFilePath(filePath));
                 txtFileCreated.Text = fileInfo.CreationTime.ToString();
-                txtFileModified.Text = fileInfo.Attributes.ToString();
+                txtFileModified.Text = fileInfo.LastWriteTime.ToString();
                 txtFilesize.Text = Configuration.BytesToString(fileInfo.Length);
 
                 //--Populate related information

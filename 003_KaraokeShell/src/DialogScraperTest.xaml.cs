@@ -105,7 +105,7 @@ namespace KaraokeShell
             {
                 string fieldValue = scraper.scraperFields[fieldName];
 
-                bool browsableField = fieldValue.IndexOf('\n') > 0 || fieldValue.IndexOf("<br>") > 0 || fieldValue.IndexOf("<a") > 0;
+                bool browsableField = fieldValue.IndexOf('\n') >= 0 || fieldValue.IndexOf("<br>") >= 0 || fieldValue.IndexOf("<a") >= 0;
 
                 RowDefinition rowDef = new RowDefinition();
                 rowDef.Height = new GridLength(browsableField ? 200 : 25, GridUnitType.Pixel);

@@ -382,9 +382,9 @@ namespace KaraokeShell
                             continue;
                         }
                         // The folder name becomes MenuItem.Name, which WPF restricts to valid
-                        // identifiers; a folder name with spaces or leading digits throws, and the
+                        // identifiers; a folder name with spaces, dots or leading digits throws, and the
                         // catch skips only that template.
-                        string templateName   = System.IO.Path.GetFileNameWithoutExtension(template);
+                        string templateName   = System.IO.Path.GetFileName(template);
                         MenuItem templateMenuItem = new MenuItem() { Name   = templateName,
                                                                      Header = templateName,
                                                                      Tag    = template};

@@ -61,6 +61,10 @@ namespace KaraokeShell
             {
                 TreeFontFamily = new FontFamily(fontFamily);
             }
+            else
+            {
+                TreeFontFamily = new FontFamily("Segoe UI");
+            }
             TreeTextSize = App.config.GetConfigInt("//LibraryEditor/FontSize");
             // A stored 0 counts as unset, so the sizes fall back to 14 and 24. A size of 0 can
             // never be kept.

@@ -97,8 +97,9 @@ namespace KaraokeShell
                 {
                     Directory.CreateDirectory(tbMovePath.Text);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DialogManager.ShowMessageAsync(this, App.GetResource("COMMON_ERROR"), ex.Message);
                     return;
                 }
 

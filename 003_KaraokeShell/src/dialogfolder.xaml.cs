@@ -82,7 +82,7 @@ namespace KaraokeShell
                 return false;
             }
 
-            char[] invalidPathChars = System.IO.Path.GetInvalidPathChars();
+            char[] invalidPathChars = System.IO.Path.GetInvalidFileNameChars();
             if (tbFolderName.Text.IndexOfAny(invalidPathChars) > -1)
             {
                 errorMsg = string.Format(App.GetResource("MESSAGE_NOTALLLOWED_CHARS"), App.GetResource("DIALOG_FOLDER_FOLDERNAME"));

@@ -12,6 +12,11 @@ namespace KaraokeShell
     public partial class ucMediaList : UserControl
     {
         private bool IsLoading;
+        /// <summary>
+        /// What a drag from the list carries, kept apart from parent.selectedEntities, which holds
+        /// the songs copied for Paste.
+        /// </summary>
+        private MediaEntityVM[] dragEntities;
 
         public LibraryTreeVM libraryTreeVM
         {
@@ -391,7 +396,7 @@ namespace KaraokeShell
                         parent.IsDragging = true;
                         parent.dragStartNodeIndex = parent.selectedNodeData.EntityKey;
 
-                        DataObject data = new DataObject("MOVEMEDIAS", parent.selectedEntities);
+                        DataObject data = new DataObject("MOVEMEDIAS", dragEntities);
                         // DoDragDrop blocks until the drop ends, so IsDragging is reset only after
                         // the operation has finished.
                         DragDrop.DoDragDrop(parent.mediaList.lwMediaList, data, DragDropEffects.Move);
@@ -406,9 +411,16 @@ namespace KaraokeShell
         {
             parent.startPoint = e.GetPosition(null);
             // The selection is captured on mouse down, before the drag starts, so the drag carries
-            // the entities that were selected when the button was pressed.
-            parent.selectedEntities = new MediaEntityVM[parent.mediaList.lwMediaList.SelectedItems.Count];
-            parent.mediaList.lwMediaList.SelectedItems.CopyTo(parent.selectedEntities, 0);
+            // the entities that were selected when the button was pressed. A press on an item not
+            // selected yet carries that item, which the list selects only after this event.
+            var pressedItem = ItemsControl.ContainerFromElement(parent.mediaList.lwMediaList, e.OriginalSource as DependencyObject) as ListViewItem;
+            if (pressedItem != null && !pressedItem.IsSelected)
+            {
+                dragEntities = new MediaEntityVM[] { (MediaEntityVM)pressedItem.Content };
+                return;
+            }
+            dragEntities = new MediaEntityVM[parent.mediaList.lwMediaList.SelectedItems.Count];
+            parent.mediaList.lwMediaList.SelectedItems.CopyTo(dragEntities, 0);
         }
 
         #endregion
