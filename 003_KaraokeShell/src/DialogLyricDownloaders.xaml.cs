@@ -137,8 +137,8 @@ namespace KaraokeShell {
             try {
                 if (bAddingNew) {
                     playerName = cbLyrics.Text;
-                    // Field values are placed into the XML without escaping; only Path and Params
-                    // sit in CDATA, and the name sits inside a single-quoted attribute.
+                    // Path and Params sit in CDATA; the name and result file are escaped, so an
+                    // apostrophe or ampersand in them reads back as typed.
                     string newContent = string.Format(
                     @"<?xml version='1.0' encoding='utf-8' ?>
                                                     <Downloader Name='{0}'>
@@ -147,11 +147,11 @@ namespace KaraokeShell {
                                                         <ResultConsole>{3}</ResultConsole>
                                                         <ResultFile>{4}</ResultFile>
                                                     </Downloader>",
-                    playerName,
+                    System.Security.SecurityElement.Escape(playerName),
                     txtLyricsPath.Text,
                     this.txtParams.Text,
                     cbOutput.SelectedIndex,
-                    txtResultFile.Text );
+                    System.Security.SecurityElement.Escape(txtResultFile.Text) );
                     XmlDocument xd = new XmlDocument();
                     xd.LoadXml(newContent);
                     XmlNode newElem = xd.SelectSingleNode("//LyricDownloaders");

@@ -124,12 +124,12 @@ namespace KaraokeShell
                         {
                             string backgroundPageBody = File.ReadAllText(bgPageFile);
                             // Only {SingerPicture} matches case-sensitively; the other
-                            // placeholders ignore case. Replacement values are passed through
-                            // Regex, so a '$' in a name is read as a substitution token.
-                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{SingerPicture}", queueRequest.singer.GetPicture(true));
-                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{SINGERNAME}", queueRequest.singer.name, RegexOptions.IgnoreCase);
-                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{SONGNAME}", queueRequest.entity.mediaName, RegexOptions.IgnoreCase);
-                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{ARTISTNAME}", queueRequest.entity.artistName, RegexOptions.IgnoreCase);
+                            // placeholders ignore case. Replacement values are inserted through a
+                            // match evaluator, so a '$' in a name is kept as text.
+                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{SingerPicture}", m => queueRequest.singer.GetPicture(true));
+                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{SINGERNAME}", m => queueRequest.singer.name, RegexOptions.IgnoreCase);
+                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{SONGNAME}", m => queueRequest.entity.mediaName, RegexOptions.IgnoreCase);
+                            backgroundPageBody = Regex.Replace(backgroundPageBody, "{ARTISTNAME}", m => queueRequest.entity.artistName, RegexOptions.IgnoreCase);
 
                             // Every announcement overwrites the same temp file, so only the latest
                             // page is kept.

@@ -66,6 +66,7 @@ namespace KaraokeShell
         public bool ExecDownloader(string artistName, string songName)
         {
             bool rst = false;
+            bool started = false;
 
             // Cleared first, so a failed run never leaves the previous song's lyrics behind.
             resultLyric = "";
@@ -87,7 +88,7 @@ namespace KaraokeShell
                 if (resultConsole)
                 {
                     lyricHandler.StartInfo.RedirectStandardOutput = true;
-                    lyricHandler.Start();
+                    started = lyricHandler.Start();
                     // Standard output is read to the end before waiting, so a child that fills the
                     // pipe cannot deadlock. ReadToEnd blocks until the child closes its output, so
                     // the 10 s limit does not bound this path.
@@ -113,7 +114,7 @@ namespace KaraokeShell
                     {
                         File.Delete(strPath);
                     }
-                    lyricHandler.Start();
+                    started = lyricHandler.Start();
                     lyricHandler.WaitForExit(10000);
                     rst = (lyricHandler.ExitCode == 0);
                     // A missing file means failure even when the exit code is 0. With a nonzero
@@ -137,9 +138,14 @@ namespace KaraokeShell
             }
             finally
             {
-                if (lyricHandler != null && !lyricHandler.HasExited)
+                // HasExited throws for a process that never started, e.g. on a wrong handler path.
+                if (started && !lyricHandler.HasExited)
                 {
                     lyricHandler.Kill();
+                }
+                if (lyricHandler != null)
+                {
+                    lyricHandler.Dispose();
                 }
             }
             return rst;

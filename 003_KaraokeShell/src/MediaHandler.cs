@@ -121,11 +121,12 @@ namespace KaraokeShell
                 }
             }
 
-            // Manipulate media type
-            compiledLine = Regex.Replace(compiledLine, "{file}", fileName, RegexOptions.IgnoreCase);
-            compiledLine = Regex.Replace(compiledLine, "{namenoext}", Path.GetFileNameWithoutExtension(fileName), RegexOptions.IgnoreCase);
+            // Manipulate media type. A match evaluator inserts the names as text, so a '$' in
+            // them is not read as a substitution token.
+            compiledLine = Regex.Replace(compiledLine, "{file}", m => fileName, RegexOptions.IgnoreCase);
+            compiledLine = Regex.Replace(compiledLine, "{namenoext}", m => Path.GetFileNameWithoutExtension(fileName), RegexOptions.IgnoreCase);
             compiledLine = Regex.Replace(compiledLine, "{fileext}", Path.GetExtension(fileName), RegexOptions.IgnoreCase);
-            compiledLine = Regex.Replace(compiledLine, "{path}", Path.GetDirectoryName(fileName), RegexOptions.IgnoreCase);
+            compiledLine = Regex.Replace(compiledLine, "{path}", m => Path.GetDirectoryName(fileName), RegexOptions.IgnoreCase);
 
             // BGVideo
             if (playerParams.BGMode == 1) {
@@ -231,14 +232,14 @@ namespace KaraokeShell
                     proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     proc.StartInfo.UseShellExecute = false;
                     proc.Start();
-                    // Waiting for exit before reading the output can deadlock if the script fills
-                    // the pipe buffer.
+                    // Both outputs are read while the script runs, so a script that fills the pipe
+                    // buffer is not left waiting on it while this waits for its exit.
+                    var sr = proc.StandardOutput.ReadToEndAsync();
+                    var er = proc.StandardError.ReadToEndAsync();
                     proc.WaitForExit();
-                    var sr = proc.StandardOutput;
-                    App.WriteLog(string.Format("Pre batch process result :\r\n{0}", sr.ReadToEnd()));
+                    App.WriteLog(string.Format("Pre batch process result :\r\n{0}", sr.Result));
 
-                    var er = proc.StandardError;
-                    var st = er.ReadToEnd();
+                    var st = er.Result;
                     if (!string.IsNullOrWhiteSpace(st)) {
                         App.WriteLog(string.Format("Pre batch process error  :\r\n{0}", st));
                     }
@@ -251,13 +252,14 @@ namespace KaraokeShell
                 mediaPlayer.StartInfo.WindowStyle = player.StartMaximized > 0 ? ProcessWindowStyle.Maximized : ProcessWindowStyle.Normal;
 
                 // StartDelay is in seconds. For example, 3 sleeps the calling thread for 3000 ms
-                // before restoring the hidden window.
+                // before restoring the minimized window.
                 if (player.StartDelay <= 0) {
                     mediaPlayer.Start();
                 }
                 else {
-                    // Delayed start can avoid to messing it up with other running processes
-                    mediaPlayer.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    // Delayed start can avoid to messing it up with other running processes.
+                    // Minimized, not hidden: MainWindowHandle finds only visible windows.
+                    mediaPlayer.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
                     mediaPlayer.Start();
                     Thread.Sleep(player.StartDelay * 1000);
                     // 1 is SW_SHOWNORMAL. MainWindowHandle can still be zero if the player has not

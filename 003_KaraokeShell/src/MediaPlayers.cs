@@ -73,9 +73,11 @@ namespace KaraokeShell {
                 XmlNode nodeToDelete = App.config.configXml.SelectSingleNode(xpath);
                 // The XML section is removed only after every player is inserted; if an insert
                 // throws, the file keeps it and the import runs again next start while the table
-                // is still empty.
-                nodeToDelete.ParentNode.RemoveChild(nodeToDelete);
-                App.config.configXml.Save(App.config.configFile);
+                // is still empty. A config without the section has nothing to remove.
+                if (nodeToDelete != null) {
+                    nodeToDelete.ParentNode.RemoveChild(nodeToDelete);
+                    App.config.configXml.Save(App.config.configFile);
+                }
             } catch (Exception ex) {
                 App.logWriter.WriteLog(string.Format("Version fix failed @ [{0}], Exception :  {1}", description, ex.Message));
             } finally {
