@@ -192,7 +192,7 @@ namespace KaraokeShell
                     {
                         logWriter.WriteLog("Restarted failed, previous instance not shutting down, exiting!");
                         Current.Shutdown();
-                        break;
+                        return;
                     }
                 }
                 StartupUri = new Uri(@"MainWindow.xaml", UriKind.Relative);

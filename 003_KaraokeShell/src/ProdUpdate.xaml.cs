@@ -94,9 +94,10 @@ namespace KaraokeShell
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                this.lblProgress.Content = "Download Completed!";
-                // Enable the Update button
-                btnUpdate.IsEnabled = true;
+                bool failed = e.Error != null || e.Cancelled;
+                this.lblProgress.Content = failed ? "Download Failed!" : "Download Completed!";
+                // Enable the Update button only for a completed download
+                btnUpdate.IsEnabled = !failed;
 
                 this.Activate();
             }), null);
@@ -109,7 +110,7 @@ namespace KaraokeShell
 
         private async void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
-            if (!System.IO.File.Exists(this.updateFilePath) && this.fileSize == 0)
+            if (!System.IO.File.Exists(this.updateFilePath) || this.fileSize == 0)
             {
                 await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUdateTitle, "Downloaded update file not found!", MessageDialogStyle.Affirmative);
                 this.Close();
@@ -123,7 +124,17 @@ namespace KaraokeShell
                     // Hide the Application
                     this.Hide();
                     // Start the setup file
-                    System.Diagnostics.Process.Start(this.updateFilePath, System.IO.Path.GetDirectoryName(updateFilePath));
+                    try
+                    {
+                        System.Diagnostics.Process.Start(this.updateFilePath, System.IO.Path.GetDirectoryName(updateFilePath));
+                    }
+                    catch (Exception ex)
+                    {
+                        // The setup did not start (e.g. its elevation was declined): the application stays
+                        App.logWriter.LogException("Update setup start error", ex);
+                        this.Show();
+                        break;
+                    }
                     // Shutdown the current application after update initiate
                     Application.Current.Shutdown();
                     break;

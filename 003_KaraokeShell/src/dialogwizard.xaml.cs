@@ -215,7 +215,8 @@ namespace KaraokeShell
         private void btnCloseWizard_Click(object sender, RoutedEventArgs e)
         {
             // Skipping the wizard hides it and opens the library window without saving the server
-            // address or creating a library.
+            // address or creating a library. A test server still waiting is stopped first.
+            if (listener != null && listener.IsListening) listener.Stop();
             LibraryTree frmLibTree = new LibraryTree();
             this.Hide();
             frmLibTree.Show();
@@ -285,7 +286,8 @@ namespace KaraokeShell
                 }
 
                 // The wizard is hidden rather than closed, and the library window and browser open
-                // whether or not the import succeeded.
+                // whether or not the import succeeded. A test server still waiting is stopped first.
+                if (listener != null && listener.IsListening) listener.Stop();
                 this.Hide();
                 App.isStartedWithEmptyLibrary = newLibrary.mediaLibrary.GetEntityCount() < 1;
                 LibraryTree frmLibTree = new LibraryTree();
@@ -354,9 +356,8 @@ namespace KaraokeShell
                 importProcess.SaveProcessLog();
                 App.logWriter.WriteLog($"Imported {importProcess.nImportedFiles} files");
 
-                // Success is judged by the total entity count of the library rather than by
-                // nImportedFiles. A created folder entity alone also counts.
-                importedCount = newLibrary.mediaLibrary.GetEntityCount();
+                // Success is judged by the files imported; a created folder entity does not count.
+                importedCount = importProcess.nImportedFiles;
             }
             catch (Exception ex)
             {
@@ -430,10 +431,13 @@ namespace KaraokeShell
                 newLibrary.IsIncluded = true;
                 newLibrary.FullPath = Path.Combine(libDirPath, "library.db");
                 libraryCreated = App.libraries.Create(newLibrary);
-                // The new library becomes the application's current library right after Create,
+                // A created library becomes the application's current library right after Create,
                 // before any folder or import runs.
-                App.mediaLibrary = newLibrary.mediaLibrary;
-                App.selectedLibrary = newLibrary;
+                if (libraryCreated)
+                {
+                    App.mediaLibrary = newLibrary.mediaLibrary;
+                    App.selectedLibrary = newLibrary;
+                }
             }
             catch (Exception ex)
             {

@@ -69,7 +69,7 @@ namespace KaraokeShell
             FileInfo fInfo = new FileInfo(logFile);
             if ((fInfo.Exists) && (logFileSize > 0) && (fInfo.Length > logFileSize))
             {
-                string archiveFileName = System.IO.Path.Combine(App.config.envPathLogs, string.Format("log_{0}.txt", DateTime.Now.ToString("yyyyMMdd_hhmm")));
+                string archiveFileName = System.IO.Path.Combine(App.config.envPathLogs, string.Format("log_{0}.txt", DateTime.Now.ToString("yyyyMMdd_HHmm")));
                 fInfo.MoveTo(archiveFileName);    
             }
 
