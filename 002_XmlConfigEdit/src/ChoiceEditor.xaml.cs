@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -31,7 +32,7 @@ namespace XmlConfigEdit
         {
             get
             {
-                return choiceBox.Items.ToString();
+                return string.Join(",", choiceBox.Items.Cast<string>());
             }
             set
             {
@@ -61,8 +62,11 @@ namespace XmlConfigEdit
         private void choiceBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // SelectedValue is the selected item itself, here a string, and it becomes the new
-            // value.
-            DataChanged(e, this.choiceBox.SelectedValue.ToString());
+            // value. A cleared selection gives null and is skipped.
+            if (this.choiceBox.SelectedValue != null)
+            {
+                DataChanged(e, this.choiceBox.SelectedValue.ToString());
+            }
         }
 
         /// <summary>

@@ -9,11 +9,11 @@ namespace XmlConfigEdit
     {
         /// <summary>
         /// Hides the base Text; callers holding a BaseEditor reference reach the base member, not
-        /// this one.
+        /// this one. With no colour selected it reads "".
         /// </summary>
         new public string Text
         {
-            get { return colorBox.SelectedValue.ToString(); }
+            get { return System.Convert.ToString(colorBox.SelectedValue); }
             set { colorBox.SelectedValue = value; }
         }
 

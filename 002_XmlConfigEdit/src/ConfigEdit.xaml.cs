@@ -128,7 +128,7 @@ namespace XmlConfigEdit
                 configXml.XmlResolver = null;
                 configXml.Load(xmlFile);
                 // rootNode is an XPath used both to find the start node and as the prefix of every
-                // saved path. If it matches nothing, the null node throws inside LoadConfigGroups
+                // editor's path. If it matches nothing, the null node throws inside LoadConfigGroups
                 // and lands in the catch below.
                 LoadConfigGroups(rootNode,
                     configXml.SelectSingleNode(rootNode),
@@ -160,8 +160,8 @@ namespace XmlConfigEdit
 
         /// <summary>
         /// Recursively turns each element child into either a group (an Expander with its own grid)
-        /// or a labelled editor row in parentGroup. rowID is the grid row for the first child and
-        /// is advanced once per element.
+        /// or a labelled editor row in parentGroup, or in parentPanel for values directly under the
+        /// root. rowID is the grid row for the first child and is advanced once per element.
         /// </summary>
         private bool LoadConfigGroups(string xPath,
                                           XmlNode rootNode,
@@ -177,9 +177,9 @@ namespace XmlConfigEdit
             {
                 if (childNode.HasChildNodes)
                 {
-                    // An element counts as a group if its first or last child is an element.
-                    // Otherwise it is a leaf value.
-                    if (childNode.FirstChild.NodeType == XmlNodeType.Element || childNode.LastChild.NodeType == XmlNodeType.Element)
+                    // An element counts as a group if it has an element child, even between
+                    // comments. Otherwise it is a leaf value.
+                    if (childNode.SelectSingleNode("*") != null)
                     {
                         #region Sub Node
                         Expander newGroup = new Expander();
@@ -279,13 +279,13 @@ namespace XmlConfigEdit
                     else
                     {
                         #region Sub Node Child
-                        LoadConfigGroupParams(xPath, childNode, parentGroup, rowID);
+                        LoadConfigGroupParams(xPath, childNode, parentGroup ?? (Panel)parentPanel, rowID);
                         #endregion Sub Node Child
                     }
                 }
                 else
                 {
-                    LoadConfigGroupParams(xPath, childNode, parentGroup, rowID);
+                    LoadConfigGroupParams(xPath, childNode, parentGroup ?? (Panel)parentPanel, rowID);
                 }
                 // Runs for groups too, so a nested group occupies its own row.
                 ++rowID;
@@ -295,10 +295,10 @@ namespace XmlConfigEdit
         }
 
         /// <summary>
-        /// Adds a label in column 0 and an editor in column 1 for one leaf element. The Type
-        /// attribute picks the editor.
+        /// Adds a label in column 0 and an editor in column 1 for one leaf element; in the root's
+        /// stack panel they are stacked. The Type attribute picks the editor.
         /// </summary>
-        private void LoadConfigGroupParams(string xPath, XmlNode subNode, Grid groupGrid, int rowID)
+        private void LoadConfigGroupParams(string xPath, XmlNode subNode, Panel groupGrid, int rowID)
         {
             if (subNode != null)
             {
@@ -308,9 +308,11 @@ namespace XmlConfigEdit
                 configNode.defaultVal = subNode.InnerText;
                 configNode.newVal = configNode.defaultVal;
                 configNode.isChanged = false;
-                // The save path is the parent path plus the element name. Any [@Name] predicate
-                // comes only from the enclosing groups.
+                // The path is the parent path plus the element name. Any [@Name] predicate
+                // comes only from the enclosing groups, so siblings can share a path; Save writes
+                // to xmlNode itself.
                 configNode.path = string.Format("{0}/{1}", xPath, subNode.Name);
+                configNode.xmlNode = subNode;
                 configNode.isCDATA = (subNode.NodeType == XmlNodeType.CDATA);
 
                 Label newLabel = new Label();
@@ -345,13 +347,13 @@ namespace XmlConfigEdit
                         newControl = new CheckEditor { isChecked = (subNode.InnerText.Trim() == "1") };
                         break;
                     case "RANGE":
-                        // Convert.ToInt64 throws on empty or non-numeric text, which aborts the
-                        // whole load in BuildConfigWindow. A missing Min or Max becomes 0.
+                        // Empty or non-numeric text shows as 0, as in MainWindow. A missing Min or
+                        // Max becomes 0.
                         newControl = new RangeEditor
                         {
                             RangeMin = GetAttributeAsNumeric(subNode, "Min"),
                             RangeMax = GetAttributeAsNumeric(subNode, "Max"),
-                            RangeVal = Convert.ToInt64(subNode.InnerText)
+                            RangeVal = long.TryParse(subNode.InnerText, out long rangeVal) ? rangeVal : 0
                         };
                         break;
                     case "SPINNER":
@@ -360,7 +362,7 @@ namespace XmlConfigEdit
                             RangeMin = GetAttributeAsNumeric(subNode, "Min"),
                             RangeMax = GetAttributeAsNumeric(subNode, "Max"),
                             RangeStep = GetAttributeAsNumeric(subNode, "Step"),
-                            RangeVal = Convert.ToInt64(subNode.InnerText)
+                            RangeVal = long.TryParse(subNode.InnerText, out long spinVal) ? spinVal : 0
                         };
                         break;
                     case "FILE":
@@ -469,9 +471,9 @@ namespace XmlConfigEdit
                         xmlConfigNodes config = (xmlConfigNodes)uiControl.Tag;
                         if (config.isChanged)
                         {
-                            // Only changed values are written. If the path no longer matches a
-                            // node, nothing is written, but the editor is still reset.
-                            XmlNode xmlNode = configXml.SelectSingleNode(config.path);
+                            // Only changed values are written, to the editor's own node. If it has
+                            // none, nothing is written, but the editor is still reset.
+                            XmlNode xmlNode = config.xmlNode;
                             if (xmlNode != null)
                             {
                                 xmlNode.InnerText = config.newVal;
@@ -494,7 +496,15 @@ namespace XmlConfigEdit
             finally
             {
                 // In finally, so the file is written even when some updates failed.
-                configXml.Save(xmlConfigFile);
+                try
+                {
+                    configXml.Save(xmlConfigFile);
+                }
+                catch (Exception xEX)
+                {
+                    MessageBox.Show(string.Format("XML Save error : {0}", xEX.Message),
+                        "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                }
             }
         }
 

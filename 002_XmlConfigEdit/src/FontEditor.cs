@@ -8,11 +8,12 @@ namespace XmlConfigEdit
     public partial class FontEditor : BaseEditor
     {
         /// <summary>
-        /// Hides the base Text, so it is used only through a FontEditor reference.
+        /// Hides the base Text, so it is used only through a FontEditor reference. With no font
+        /// selected it reads "".
         /// </summary>
         new public string Text
         {
-            get { return fontBox.SelectedValue.ToString(); }
+            get { return System.Convert.ToString(fontBox.SelectedValue); }
             set { fontBox.SelectedValue = value; }
         }
 

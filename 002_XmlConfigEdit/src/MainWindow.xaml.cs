@@ -114,9 +114,9 @@ namespace XmlConfigEdit
             try
             {
                 this.Title = xmlFile;
-                // Editors from a previously loaded file stay in uiXML. Save still walks them,
-                // although they point at the old document.
+                // Editors from a previously loaded file are dropped with its tree.
                 this.tvGroups.Items.Clear();
+                uiXML.Clear();
                 if (string.IsNullOrWhiteSpace(rootNode))
                 {
                     // Empty means the document element, the same default the command line uses.
@@ -142,8 +142,8 @@ namespace XmlConfigEdit
         }
 
         /// <summary>
-        /// Adds a tree item for rootNode and recurses into each child element whose first or last
-        /// child is an element. Leaf elements are not shown in the tree; they become editors in
+        /// Adds a tree item for rootNode and recurses into each child element that has an element
+        /// child. Leaf elements are not shown in the tree; they become editors in
         /// LoadPanel. The path is passed down unchanged and is not used to build anything.
         /// </summary>
         private bool LoadConfigGroups(string xPath, XmlNode rootNode, TreeViewItem parentNode)
@@ -191,9 +191,9 @@ namespace XmlConfigEdit
             {
                 if (node.HasChildNodes)
                 {
-                    // Checking the first and last child catches elements whose element children
-                    // sit between whitespace or comment nodes.
-                    if (node.FirstChild.NodeType == XmlNodeType.Element || node.LastChild.NodeType == XmlNodeType.Element)
+                    // Any element child makes a group, even one between whitespace or comment
+                    // nodes.
+                    if (node.SelectSingleNode("*") != null)
                     {
                         LoadConfigGroups(pathName, node, groupNode);
                     }
@@ -225,8 +225,8 @@ namespace XmlConfigEdit
 
         }
         /// <summary>
-        /// Builds one editor per child that has no element as its first or last child. Such a child
-        /// is a value rather than a subgroup. The ic counter is not read anywhere.
+        /// Builds one editor per child that has no element child. Such a child is a value rather
+        /// than a subgroup. The ic counter is not read anywhere.
         /// </summary>
         public object LoadPanel(XmlNode parentNode)
         {
@@ -245,7 +245,7 @@ namespace XmlConfigEdit
             foreach (XmlNode subNode in configNodes)
             {
                 // An empty element (no child nodes) still gets an editor, with an empty value.
-                if (!subNode.HasChildNodes || (subNode.FirstChild.NodeType != XmlNodeType.Element && subNode.LastChild.NodeType != XmlNodeType.Element))
+                if (subNode.SelectSingleNode("*") == null)
                 {
                     if (subNode.NodeType == XmlNodeType.Element)
                     {
@@ -463,9 +463,11 @@ namespace XmlConfigEdit
             if (this.typeEditor.Save())
             {
                    // After the type changes, the cached panel is rebuilt and the selection handler
-                   // is called again so the new editor is shown. The old editors are not removed
-                   // from uiXML, so save also walks the ones that have been replaced.
+                   // is called again so the new editor is shown. The replaced editors leave uiXML,
+                   // so save does not write their edits.
                    ucTreeItem nodeCntrl = (ucTreeItem)((TreeViewItem)tvGroups.SelectedItem).Header;
+                   foreach (GroupBox box in ((StackPanel)nodeCntrl.nodePanel).Children)
+                       uiXML.Remove((Control)box.Content);
                    nodeCntrl.nodePanel = LoadPanel(nodeCntrl.xmlNode);
                    tvGroups_SelectedItemChanged(sender, null);
                    this.fieldTypeEditFlyout.IsOpen = false;
@@ -552,9 +554,16 @@ namespace XmlConfigEdit
             }
             else
             {
-                configXml.Save(xmlConfigFile);
-                LogMessage(string.Format("XML file saved: {0}",xmlConfigFile));
-
+                try
+                {
+                    configXml.Save(xmlConfigFile);
+                    LogMessage(string.Format("XML file saved: {0}",xmlConfigFile));
+                }
+                catch (Exception ex)
+                {
+                    LogMessage(string.Format("XML file [{0}] save error.\n {1}", xmlConfigFile, ex.Message));
+                    await this.ShowMessageAsync("Error", ex.Message);
+                }
             }
             
         }

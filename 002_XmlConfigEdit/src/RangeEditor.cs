@@ -59,8 +59,11 @@ namespace XmlConfigEdit
 
         private void textBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Text that fails to convert counts as 0, so an empty box reports "0".
+            // Text that fails to convert counts as 0, so an empty box reports "0" where 0 is in
+            // range. A lone minus or a value out of range is a partial entry (see
+            // PreviewTextInput) and is not reported.
             long newVal = Converter<long>(textBox.Text, 0);
+            if (textBox.Text == "-" || newVal < rangeMin || newVal > rangeMax) return;
             DataChanged(e, newVal.ToString());
             rangeVal = newVal;
             sliderControl.Value = rangeVal;
@@ -77,8 +80,9 @@ namespace XmlConfigEdit
         private void textBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // discard characters that are not a digit or a minus sign if at the beginning
-            string newText = e.Text;
-            // Allows a minus sign only as the first character of this input chunk.
+            // The whole text as it will read once this input replaces the selection.
+            string newText = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
+            // Allows a minus sign only as the first character of the text.
             for (int ndx = 0; ndx < newText.Length; ndx++)
             {
                 // validate character
@@ -88,10 +92,13 @@ namespace XmlConfigEdit
                 }
             }
 
+            // A lone "-" is let through where the minimum is negative, for the digits to follow.
+            if (newText == "-" && rangeMin < 0) return;
+
             long newVal = 0;
             try
             {
-                // A lone "-" fails here and is rejected.
+                // Otherwise a lone "-" fails here and is rejected.
                 newVal = Convert.ToInt64(newText);
             }
             catch
@@ -101,8 +108,9 @@ namespace XmlConfigEdit
                 return;
             }
 
-            // range check the input
-            if (newVal < rangeMin || newVal > rangeMax)
+            // range check the input; a value that more digits can bring into range (2 towards a
+            // minimum of 10, -1 towards a maximum of -10) is let through
+            if ((newVal < rangeMin && newVal <= 0) || (newVal > rangeMax && newVal >= 0))
             {
                 // flag invalid input
                 e.Handled = true;

@@ -86,13 +86,18 @@ namespace XmlConfigEdit
             if (!string.IsNullOrWhiteSpace( textBox.Text))
             {
                 long newVal = 0;
-                // convert to a long
+                // convert to a long; a lone minus, where the minimum is negative, is kept unreported
                 try { newVal = Convert.ToInt64(textBox.Text); }
-                catch { textBox.Text = this.newVal; e.Handled = true; return; }
+                catch { if (textBox.Text != "-" || rangeMin >= 0) textBox.Text = this.newVal; e.Handled = true; return; }
 
-                // check range
+                // check range; a value that more digits can bring into range (2 towards a minimum
+                // of 10, -1 towards a maximum of -10) is kept unreported while typing
                 if (newVal < rangeMin || (!isInfinite && newVal > rangeMax))
-                { textBox.Text = this.newVal; e.Handled = true; return; }
+                {
+                    if (!(newVal > 0 && newVal < rangeMin) && !(newVal < 0 && !isInfinite && newVal > rangeMax))
+                        textBox.Text = this.newVal;
+                    e.Handled = true; return;
+                }
             }
             // successfully changed value
             DataChanged(e, textBox.Text);
