@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Xsl;
@@ -82,6 +84,24 @@ namespace KaraokeShell.Tests
                 else
                     Assert.Contains(part, html);
             }
+        }
+
+        [Fact]
+        public void AnAcceptPendingWhenTheListenerClosesEndsQuietly()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            var listener = new HttpListener();
+            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+            listener.Start();
+            IAsyncResult pending = listener.BeginGetContext(null, listener);
+            listener.Close();
+
+            // the callback the shell's listener is given; it runs on a pool thread, where a throw ends the process
+            WebRequest.ListenerCallback(pending);
         }
     }
 }

@@ -470,17 +470,15 @@ namespace KaraokeShell
                     // A value counts as checked only when it is ON, TRUE, CHECKED or 1, ignoring
                     // case. Any other value clears IsIncluded.
                     bStatus = ((statusValue == "ON") || (statusValue == "TRUE") || (statusValue == "CHECKED") || (statusValue == "1"));
-                    // Every parameter must be at least 3 characters long, or Substring throws.
-                    // That exception is caught below and ends the whole loop, so later checkboxes
-                    // are skipped.
-                    if (param.Substring(0, 3) == "cb-")
+                    if (param.StartsWith("cb-"))
                     {
                         key = Converter.To<int>(param.Substring(3));
                         // Keys that fail to convert or are 0 or less are ignored.
                         if (key > 0)
                         {
                             LibraryVM library = GetLibrary(key);
-                            if (library != null)
+                            // An unknown key gets the shared EmptyLibrary, which is left as it is.
+                            if (library != EmptyLibrary)
                             {
                                 library.IsIncluded = bStatus;
                                 library.Update();

@@ -234,7 +234,7 @@ namespace KaraokeShell
         public bool LoadFolder(long folderKey, int start, int limit)
         {
             string whereQuery = string.Format("FROM Entity WHERE ParentKey={0}", folderKey);
-            string orderQuery = " ORDER BY EntityType, Name";
+            string orderQuery = $" ORDER BY EntityType, Name{collateName}";
 
             // Sorting
             if (folderKey > 0)
@@ -242,7 +242,7 @@ namespace KaraokeShell
                 switch (participant.sortAs)
                 {
                     case "SORTAS":
-                        orderQuery = "Description, Name";
+                        orderQuery = $"Description, Name{collateName}";
                         break;
                     case "SORTPOPULARITY":
                         orderQuery = "HitCount DESC";
@@ -252,7 +252,7 @@ namespace KaraokeShell
                         break;
                     case "SORTSA":  // Default is to Sort as.
                     default:
-                        orderQuery = "Name, Description";
+                        orderQuery = $"Name, Description{collateName}";
                         break;
                 }
 
@@ -287,7 +287,7 @@ namespace KaraokeShell
                 participant.prevFolderCount = GetCount($"SELECT count(*) {whereQuery}");
             }
 
-            return SelectData($"SELECT * {whereQuery} {orderQuery} {collateName} Limit {start},{limit} ");
+            return SelectData($"SELECT * {whereQuery} {orderQuery} Limit {start},{limit} ");
         }
 
         public long UpdateFolder(long parentKey, long entityKey, string Name, string folderType, string logo, string background)
@@ -561,8 +561,10 @@ namespace KaraokeShell
 
         public bool SearchEntity(string keyWord, int start, int limit)
         {
-
-            if (keyWord != participant.prevSearchKeyword)
+            // Power search keeps its field in prevSearchIn; this search keeps its sort there, so a query
+            // built by another search or for another sort is not reused.
+            string searchIn = "SEARCH " + participant.sortAs;
+            if (keyWord != participant.prevSearchKeyword || searchIn != participant.prevSearchIn)
             {
                 string searchQuery = string.Empty;
                 string nameQuery = string.Empty;
@@ -570,6 +572,7 @@ namespace KaraokeShell
                 string safeKeyWord = EscapeSQLData(keyWord);
 
                 participant.prevSearchKeyword = keyWord;
+                participant.prevSearchIn = searchIn;
                 participant.prevSearchCount = 0;
 
                 searchQuery = $" e.Name LIKE '%{safeKeyWord}%' {collateName} OR e.Description LIKE '%{safeKeyWord}%' {collateName} ";

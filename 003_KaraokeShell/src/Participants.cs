@@ -44,7 +44,7 @@ namespace KaraokeShell
 		
 		public static string GetImageFileName(string ipAddress, string uploadedFileName)
 		{
-			string imageFilePath = Path.Combine(App.config.envPathTemp,  ipAddress.Replace(".", "_"));
+			string imageFilePath = Path.Combine(App.config.envPathTemp,  ipAddress.Replace(".", "_").Replace(":", "_"));
 			imageFilePath += Path.GetExtension(uploadedFileName);
 			return imageFilePath;
 		}

@@ -435,7 +435,8 @@ namespace KaraokeShell
                     App.queueHandler.dialogVote.InitVote(App.queueHandler.entitiesQueue[0]);
                     if (App.queueHandler.dialogVote.Owner == null) App.queueHandler.dialogVote.Owner = App.mainWindow;
                     App.queueHandler.dialogVote.ShowDialog();
-                    App.queueHandler.PlayNext();
+                    // PlayNext waits out the queue delay holding the queue lock, so it runs off the UI thread
+                    ThreadPool.QueueUserWorkItem(state => App.queueHandler.PlayNext());
                 }
             }));
         }
@@ -504,7 +505,12 @@ namespace KaraokeShell
 
                     // one connection of this request's own for each library the queue holds songs of
                     Dictionary<int, MediaLibrary> entityLibraries = new Dictionary<int, MediaLibrary>();
-                    foreach (QueueEntity queue in entitiesQueue)
+                    QueueEntity[] queued;
+                    lock (App.lockQueue)
+                    {
+                        queued = entitiesQueue.ToArray();
+                    }
+                    foreach (QueueEntity queue in queued)
                     {
                         if (queue.qStatus == (int)Enums.QueueStatus.Played) continue;
 

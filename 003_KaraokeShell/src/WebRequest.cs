@@ -34,9 +34,25 @@ namespace KaraokeShell
         public static void ListenerCallback(IAsyncResult result)
         {
             HttpListener listener = (HttpListener)result.AsyncState;
-            // EndGetContext throws once the listener is stopped or closed, so the IsListening
-            // check below does not catch that case.
-            HttpListenerContext context = listener.EndGetContext(result);
+            HttpListenerContext context;
+            // EndGetContext throws once the listener is stopped or closed, which ends serving
+            // quietly; an accept that failed for one client is followed by the next one.
+            try
+            {
+                context = listener.EndGetContext(result);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (Exception)
+            {
+                if (listener.IsListening)
+                {
+                    listener.BeginGetContext(new AsyncCallback(ListenerCallback), listener);
+                }
+                return;
+            }
             if (!listener.IsListening)
             {
                 return;

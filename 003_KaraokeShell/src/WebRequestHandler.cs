@@ -892,7 +892,7 @@ namespace KaraokeShell
         {
             bool gotXML = true;
 
-            ipAddress = ipAddress.Replace('.', '_');
+            ipAddress = ipAddress.Replace('.', '_').Replace(':', '_');
             string fileName_URL = Path.Combine(App.config.envPathTemp, ipAddress);
 
             string xmlFilePath = fileName_URL + ".xml";
