@@ -66,7 +66,7 @@ namespace KaraokeShell
         //Return participant image filename with path
         public string GetImageFileName(string uploadedFileName)
         {
-            string pict = Path.Combine(App.config.envPathTemp, ipAddress.Replace(".", "_"));
+            string pict = Path.Combine(App.config.envPathTemp, ipAddress.Replace(".", "_").Replace(":", "_"));
             pict += ".jpg";
             pict = FileUtils.GetNextIndexedFile(pict, false);
 
