@@ -370,11 +370,11 @@ namespace CDGPlayer
 	        int intHorzX = 0;
 	        if (intHorzCmd == 1)
 	        {
-		        intHorzX = 6;
+		        intHorzX = CDG_BLOCK_WIDTH;
 	        }
 	        else if (intHorzCmd == 2)
 	        {
-		        intHorzX = -6;
+		        intHorzX = -CDG_BLOCK_WIDTH;
 	        }
 
 	        int intVertCommand = cdgPacket.commandData[2] & 0x3f;
@@ -385,11 +385,11 @@ namespace CDGPlayer
 	        int intVertY = 0;
 	        if (intVertCmd == 1)
 	        {
-		        intVertY = 12;
+		        intVertY = CDG_BLOCK_HEIGHT;
 	        }
 	        else if (intVertCmd == 2)
 	        {
-		        intVertY = -12;
+		        intVertY = -CDG_BLOCK_HEIGHT;
 	        }
 	        // The fine offsets are already stored, so an offset-only command still moves the next
 	        // drawn frame.
@@ -532,8 +532,7 @@ namespace CDGPlayer
                     pixelData[y * CDG_AREA_WIDTH + x] = intColor;
                 }
             }
-            BitmapSource newBitMap = BitmapSource.Create(CDG_AREA_WIDTH, CDG_AREA_HEIGHT, m_intDPIX, m_intDPIY, PixelFormats.Bgra32, null, pixelData, BITMAP_STRIDE);
-            updateImage.Source = newBitMap;
+            updateImage.Source = BitmapSource.Create(CDG_AREA_WIDTH, CDG_AREA_HEIGHT, m_intDPIX, m_intDPIY, PixelFormats.Bgra32, null, pixelData, BITMAP_STRIDE);
         }
     }
 }
