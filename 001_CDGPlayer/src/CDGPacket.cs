@@ -7,7 +7,7 @@ namespace CDGPlayer
     {
         public byte header;
         public byte command;
-        public byte[] parityQommand = new byte[2];
+        public byte[] parityCommand = new byte[2];
         public byte[] commandData = new byte[16];
         public byte[] parityData = new byte[4];
     }

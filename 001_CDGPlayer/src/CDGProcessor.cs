@@ -197,8 +197,8 @@ namespace CDGPlayer
             if (cdgFile != null)
             {
                 // A short read means end of file. Closing the file also stops the timer.
-                int cdgDataLeft = cdgFile.Read(m_aCDGBuffer, 0, CDG_PACKET_SIZE);
-                if (cdgDataLeft != CDG_PACKET_SIZE)
+                int cdgBytesRead = cdgFile.Read(m_aCDGBuffer, 0, CDG_PACKET_SIZE);
+                if (cdgBytesRead != CDG_PACKET_SIZE)
                 {
                     CloseFile();
                     return false;
@@ -313,8 +313,8 @@ namespace CDGPlayer
 
         private void ProcessCommand_SetBlock(bool xorOperation = false)
         {
-            byte intPresetColor = (byte)(cdgPacket.commandData[0] & 0x0f);
-            byte intBorderColor = (byte)(cdgPacket.commandData[1] & 0x0f);
+            byte intColor0 = (byte)(cdgPacket.commandData[0] & 0x0f);
+            byte intColor1 = (byte)(cdgPacket.commandData[1] & 0x0f);
             // The row field 0 to 31 and column field 0 to 63 are scaled to pixels. Only blocks
             // starting at y ≤ 204 and x ≤ 294, all inside the area, pass the checks below.
             int intRow = (cdgPacket.commandData[2] & 0x1f) * CDG_BLOCK_HEIGHT;
@@ -339,11 +339,11 @@ namespace CDGPlayer
                     byte intPixel = (byte)((intByte >> (5 - x)) & 0x01);
                     if (intPixel == 0)
 			        {
-                        intPixel = intPresetColor;
+                        intPixel = intColor0;
 			        }
 			        else
 			        { 
-                        intPixel = intBorderColor;
+                        intPixel = intColor1;
 			        }
                     if (xorOperation)
                     {
@@ -361,9 +361,9 @@ namespace CDGPlayer
         {
             byte intPresetColor = (byte)(cdgPacket.commandData[0] & 0x0f);
 
-	        int intColorCommand = cdgPacket.commandData[1] & 0x3f;
-	        int intHorzCmd = (intColorCommand & 0x30) >> 4;
-	        int intHorzOffset = intColorCommand & 0x07;
+	        int intHorzCommand = cdgPacket.commandData[1] & 0x3f;
+	        int intHorzCmd = (intHorzCommand & 0x30) >> 4;
+	        int intHorzOffset = intHorzCommand & 0x07;
             // The 3-bit field can reach 7, but an offset inside a 6-pixel block is 0 to 5.
             m_intHorzOffset = intHorzOffset < 5 ? intHorzOffset : 5;
 
@@ -470,16 +470,16 @@ namespace CDGPlayer
                 // Red is bits 5-2 of the first byte. Green is its bits 1-0 joined with bits 5-4 of
                 // the second. Blue is the second's low 4 bits. For example, 0x3C, 0x0F gives 15,
                 // 0, 15, which becomes 255, 0, 255.
-                byte colorByte1 = (byte)((first & 0x3f) >> 2);
-                byte colorByte2 = (byte)(((first & 0x03) << 2) | ((second & 0x3f) >> 4));
-                byte colorByte3 = (byte)(second & 0x0f);
+                byte red = (byte)((first & 0x3f) >> 2);
+                byte green = (byte)(((first & 0x03) << 2) | ((second & 0x3f) >> 4));
+                byte blue = (byte)(second & 0x0f);
 
-                colorByte1 *= CDG_COLOR_MULTIPLIER;
-                colorByte2 *= CDG_COLOR_MULTIPLIER;
-                colorByte3 *= CDG_COLOR_MULTIPLIER;
+                red *= CDG_COLOR_MULTIPLIER;
+                green *= CDG_COLOR_MULTIPLIER;
+                blue *= CDG_COLOR_MULTIPLIER;
 
                 // Bytes B, G, R, A with alpha 255 (opaque) match the Bgra32 layout of pixelData.
-                m_aCLUT[i + (highPallete ? (CDG_COLOR_TABLE_SIZE / 2) : 0)] = BitConverter.ToInt32(new byte[] { colorByte3, colorByte2, colorByte1, 255 }, 0);
+                m_aCLUT[i + (highPallete ? (CDG_COLOR_TABLE_SIZE / 2) : 0)] = BitConverter.ToInt32(new byte[] { blue, green, red, 255 }, 0);
             }
         }
 

@@ -24,12 +24,12 @@ namespace CDGPlayer
             return val;
         }
 
-        public static double ToDouble(string intVal, double defVal = 0)
+        public static double ToDouble(string doubleVal, double defVal = 0)
         {
             double val = 0;
             try
             {
-                val = Convert.ToDouble(intVal);
+                val = Convert.ToDouble(doubleVal);
             }
             catch(Exception)
             {
