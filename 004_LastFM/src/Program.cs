@@ -64,17 +64,17 @@ namespace LastFM
                 var client = new WebClient();
                 // Both values are escaped so spaces and symbols in names survive the query string,
                 // and the "?? " guards avoid the null exception from Uri.EscapeDataString.
-                var stream = client.DownloadString(string.Format("http://ws.audioscrobbler.com/2.0/?method=artist.getinfo&artist={0}&api_key={1}", Uri.EscapeDataString(name ?? ""), Uri.EscapeDataString(apiKey ?? "")));
+                var response = client.DownloadString(string.Format("http://ws.audioscrobbler.com/2.0/?method=artist.getinfo&artist={0}&api_key={1}", Uri.EscapeDataString(name ?? ""), Uri.EscapeDataString(apiKey ?? "")));
 
                 // Read the web page markup in to a dom.
                 var dom = new XmlDocument();
                 // A non-OK status only prints the raw response; the report is still written, with
                 // empty fields wherever the expected nodes are missing.
-                dom.LoadXml(stream);
+                dom.LoadXml(response);
 
                 // Conferm status.
                 if (GetAttrValue(dom, "/lfm", "status").ToUpper() != "OK")
-                    Console.WriteLine(stream); // Dump the whole response out to the console.
+                    Console.WriteLine(response); // Dump the whole response out to the console.
 
                 // Configure the output file.
                 var settings = new XmlWriterSettings();
@@ -123,15 +123,15 @@ namespace LastFM
             {
                 // Download the web page.
                 var client = new WebClient();
-                var stream = client.DownloadString(string.Format("http://ws.audioscrobbler.com/2.0/?method=album.getinfo&artist={0}&album={1}&api_key={2}", Uri.EscapeDataString(name ?? ""), Uri.EscapeDataString(album ?? ""), Uri.EscapeDataString(apiKey ?? "")));
+                var response = client.DownloadString(string.Format("http://ws.audioscrobbler.com/2.0/?method=album.getinfo&artist={0}&album={1}&api_key={2}", Uri.EscapeDataString(name ?? ""), Uri.EscapeDataString(album ?? ""), Uri.EscapeDataString(apiKey ?? "")));
 
                 // Read the web page markup in to a dom.
                 var dom = new XmlDocument();
-                dom.LoadXml(stream);
+                dom.LoadXml(response);
 
                 // Conferm status.
                 if (GetAttrValue(dom, "/lfm", "status").ToUpper() != "OK")
-                    Console.WriteLine(stream); // Dump the whole response out to the console.
+                    Console.WriteLine(response); // Dump the whole response out to the console.
 
                 // Configure the output file.
                 var settings = new XmlWriterSettings();
