@@ -36,10 +36,10 @@ namespace MusicBrainzFanArt
             switch (args.Length)
                 {
                 case 1 :
-                    result = app.Scrap(args[0]);
+                    result = app.Scrape(args[0]);
                     break;
                 case 2 :
-                    result = app.Scrap(args[0], args[1]);
+                    result = app.Scrape(args[0], args[1]);
                     break;
                 default :
                     Console.WriteLine(@"MusicBrainz and Fanart.TV scraper, TELVEVEX Software. 2014 (c)");
@@ -53,9 +53,9 @@ namespace MusicBrainzFanArt
             return result;
         }
 
-        public int Scrap(string name, string album = "")
+        public int Scrape(string name, string song = "")
         {
-            if (FindArtistID(name, album))
+            if (FindArtistID(name, song))
             {
                 ArtistInfo();
                 DownloadImage();
@@ -78,7 +78,7 @@ namespace MusicBrainzFanArt
             return 1;
         }
 
-        public bool FindArtistID(string name, string album = "")
+        public bool FindArtistID(string name, string song = "")
         {
             var isValue = false;
             try
@@ -87,10 +87,10 @@ namespace MusicBrainzFanArt
                 // http://musicbrainz.org/ws/2/artist/?query="Depeche Mode"
                 // http://musicbrainz.org/ws/2/recording?query=%22Speak+The+Truth%22%20AND%20artist:%22Depeche%20Mode%22
                 var url = string.Empty;
-                if (string.IsNullOrWhiteSpace(album))
+                if (string.IsNullOrWhiteSpace(song))
                     url = string.Format("http://musicbrainz.org/ws/2/artist/?query=\"{0}\"", Uri.EscapeDataString(name ?? string.Empty));
                 else
-                    url = string.Format("http://musicbrainz.org/ws/2/recording?query=\"{0}\" AND artist:\"{1}\"", Uri.EscapeDataString(album), Uri.EscapeDataString(name ?? string.Empty));
+                    url = string.Format("http://musicbrainz.org/ws/2/recording?query=\"{0}\" AND artist:\"{1}\"", Uri.EscapeDataString(song), Uri.EscapeDataString(name ?? string.Empty));
                 
                 var downloadString = client.DownloadString(url);
   
