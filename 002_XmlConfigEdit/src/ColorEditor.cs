@@ -32,7 +32,7 @@ namespace XmlConfigEdit
                 colorBox.Items.Add(color.Name);
         }
 
-        private void choiceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void colorBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Guards against a cleared selection, which would otherwise throw on ToString.
             if (colorBox.SelectedValue != null)
