@@ -9,7 +9,7 @@ namespace XmlConfigEdit
     /// </summary>
     public partial class TypeEditorFile : TypeEditorBase
     {
-        private string choices = string.Empty;
+        private string fileTypes = string.Empty;
         
         /// <summary>
         /// Constructor
@@ -19,9 +19,9 @@ namespace XmlConfigEdit
         {
             InitializeComponent();
 
-            choices = Utils.GetAttribute(this.baseEditor.xmlNode, "Types");
+            fileTypes = Utils.GetAttribute(this.baseEditor.xmlNode, "Types");
             // The "Types" attribute is semicolon-separated and shown one type per line.
-            this.txtTypes.Text = choices.Replace(";", "\r\n");
+            this.txtTypes.Text = fileTypes.Replace(";", "\r\n");
         }
 
         #region Base Overrides
@@ -42,9 +42,9 @@ namespace XmlConfigEdit
         /// </summary>
         public override void Save()
         {
-            choices = this.txtTypes.Text.Replace("\r\n", ";");
+            fileTypes = this.txtTypes.Text.Replace("\r\n", ";");
             // "a\r\nb" is saved as "a;b".
-            Utils.SetAttribute(this.baseEditor.xmlNode, "Types", choices);
+            Utils.SetAttribute(this.baseEditor.xmlNode, "Types", fileTypes);
         }
 
         #endregion
