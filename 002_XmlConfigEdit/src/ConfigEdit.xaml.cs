@@ -535,12 +535,12 @@ namespace XmlConfigEdit
         /// </summary>
         private void configWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            IntPtr sysMenuHandle = new WindowInteropHelper(this).Handle;
+            IntPtr windowHandle = new WindowInteropHelper(this).Handle;
 
-            HwndSource source = HwndSource.FromHwnd(sysMenuHandle);
+            HwndSource source = HwndSource.FromHwnd(windowHandle);
             source.AddHook(WndProc);
 
-            IntPtr sysMenu = GetSystemMenu(sysMenuHandle, false);
+            IntPtr sysMenu = GetSystemMenu(windowHandle, false);
 
             AppendMenu(sysMenu, MF_SEPARATOR, 0, string.Empty);
             // The About command ID (0x1) is checked against WM_SYSCOMMAND's wParam in WndProc.
