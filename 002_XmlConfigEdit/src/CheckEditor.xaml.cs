@@ -40,7 +40,7 @@ namespace XmlConfigEdit
         {
             // Only "1", after trimming, checks the box. Anything else unchecks it. Changing
             // IsChecked raises Checked or Unchecked, so a reset also reaches DataChanged.
-            this.cbCheckBox.IsChecked = (bool)(value.Trim() == "1");
+            this.cbCheckBox.IsChecked = (value.Trim() == "1");
         }
 
         /// <summary>
