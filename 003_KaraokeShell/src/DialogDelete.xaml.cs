@@ -11,7 +11,7 @@ using MahApps.Metro.Controls;
 namespace KaraokeShell
 {
     /// <summary>
-    /// Interaction logic for dialogdelete.xaml
+    /// Interaction logic for DialogDelete.xaml
     /// </summary>
     public partial class DialogDelete : MahApps.Metro.Controls.MetroWindow
     {

@@ -8,7 +8,7 @@ using MahApps.Metro.Controls.Dialogs;
 namespace KaraokeShell
 {
     /// <summary>
-    /// Interaction logic for dialogfolder.xaml
+    /// Interaction logic for DialogFolder.xaml
     /// </summary>
     public partial class DialogFolder : MahApps.Metro.Controls.MetroWindow
     {
