@@ -95,7 +95,7 @@ namespace KaraokeShell
 
 				foreach (var libraryItem in libraryItems)
 				{
-					if (libraryItem.entityType == 0)
+					if (libraryItem.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
 					{
 						LoadRenameMedias(libraryItem.entityKey);
 					}

@@ -454,7 +454,7 @@ namespace KaraokeShell
             if (newLibrary.mediaLibrary != null && !txtLibraryNewFolder.Text.IsEmpty())
             {
                 MediaEntityVM mv = new MediaEntityVM();
-                mv.entityType = 0;
+                mv.entityType = MediaLibrary.ENTITY_TYPE_FOLDER;
                 mv.mediaName = txtLibraryNewFolder.Text.Trim();
                 newFolderKey = mv.Create();
             }

@@ -59,7 +59,7 @@ namespace KaraokeShell
 					StatusMessage(libPath);
 					
 					// Entity type 0 is a folder, so its subtree is handled by recursion.
-					if(libEntity.entityType == 0)
+					if(libEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
 					{
 						ChangeFolderPlayer(libEntity.entityKey, libPath + @"\"+ libEntity.Name);
 					}

@@ -61,7 +61,7 @@ namespace KaraokeShell
 						return mssingFileCount;
 					}
 					
-					if(libEntity.entityType == 0)
+					if(libEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
 					{
 						mssingFileCount += CheckMissingFiles(libEntity.entityKey, libPath + @"\"+ libEntity.Name);
 					}

@@ -61,7 +61,7 @@ namespace KaraokeShell
 						return collectedFileCount;
 					}
 					
-					if(libEntity.entityType == 0)
+					if(libEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
 					{
 						collectedFileCount += CollectLibraryFiles(libEntity.entityKey, libPath + @"\"+ libEntity.Name);
 					}

@@ -75,7 +75,7 @@ namespace KaraokeShell
 						break;
 					}
 					
-					if(libEntity.entityType == 0)
+					if(libEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
 					{
 						// Children are removed before their folder so the directory is empty when
 						// deleted.

@@ -92,7 +92,7 @@ namespace KaraokeShell
 								}
 								else {
 									var folderEntity = new MediaEntityVM { parentKey = parentKey
-										, mediaName = libPath, entityType = 0
+										, mediaName = libPath, entityType = MediaLibrary.ENTITY_TYPE_FOLDER
 										, mediaType = "Folder", libraryPath = libraryPath
 										, mediaPlayer = this.playerID
 										, playerParams = this.playerParams
@@ -201,7 +201,7 @@ namespace KaraokeShell
 									
 									var mediaEntity = new MediaEntityVM {
 										parentKey = parentKey , mediaName = importFileNameNoExt, artistName = artistName
-										, mediaPath = importFilePath,	entityType = 1, mediaType = "File"
+										, mediaPath = importFilePath,	entityType = MediaLibrary.ENTITY_TYPE_MEDIA, mediaType = "File"
 										, libraryPath = libraryPath
 										, mediaPlayer = this.playerID
 										, playerParams = this.playerParams

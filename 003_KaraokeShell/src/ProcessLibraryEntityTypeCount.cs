@@ -73,7 +73,7 @@ namespace KaraokeShell
 						return;
 					}
 					
-					if(libEntity.entityType == 0)
+					if(libEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
 					{
 						LibraryStatsCount("Folder");
 						LibraryStatsCount(string.Format("Folder Type - {0}", libEntity.mediaType));

@@ -53,7 +53,7 @@ namespace KaraokeShell
                         return;
                     }
 
-                    if (childEntity.entityType == 0)
+                    if (childEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                     {
                         UpdateLibraryPath(childEntity.entityKey, libPath + "\\" + childEntity.Name);
                     }

@@ -72,7 +72,7 @@ namespace KaraokeShell
                         return count_tot;
 
                     // EntityType 0 is a folder; every other type is treated as media.
-                    if (entity.entityType == 0)
+                    if (entity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                     {
                         // This is a folder, go through recursively
                         count_tot++;

@@ -53,7 +53,7 @@ namespace KaraokeShell
                     }
                     this.StatusMessage(libPath);
 
-                    if (childEntity.entityType == 0)
+                    if (childEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                     {
                         ProcessTransliterateRun(childEntity.entityKey, libPath + "\\" + childEntity.Name);
                     }
