@@ -131,7 +131,7 @@ namespace KaraokeShell
                 DialogWait dWait = new DialogWait(App.GetResource("MESSAGE_UPDATING"), App.GetResource("MESSAGE_PROGRESS"));
                 ProcessChangeFolderPlayer processPlayer = new ProcessChangeFolderPlayer();
                 processPlayer.folderKey = entityKey;
-                processPlayer.playerName = cntPlayer.playerID;
+                processPlayer.playerID = cntPlayer.playerID;
                 processPlayer.playerParams = cntPlayer.playerParams;
                 dWait.process = processPlayer;
                 dWait.Owner = this;

@@ -7,7 +7,7 @@ namespace KaraokeShell
 	public class ProcessChangeFolderPlayer : BaseProcess
 	{
 		public long folderKey = 0;
-		public string playerName = "";
+		public string playerID = "";
 		public string playerParams = "";
 		
 		public override void Run()
@@ -67,7 +67,7 @@ namespace KaraokeShell
 						
 						mediaLibrary.ExecuteData(
 							string.Format("UPDATE Entity SET Player = '{0}',  PlayerParams='{1}' WHERE EntityKey = {2}"
-							, mediaLibrary.EscapeSQLData(playerName), mediaLibrary.EscapeSQLData(playerParams), libEntity.entityKey));
+							, mediaLibrary.EscapeSQLData(playerID), mediaLibrary.EscapeSQLData(playerParams), libEntity.entityKey));
 					}
 				}
 			}
@@ -76,7 +76,7 @@ namespace KaraokeShell
 			// the player.
 			mediaLibrary.ExecuteData(
 							string.Format("UPDATE Entity SET Player = '{0}',  PlayerParams='{1}' WHERE EntityKey = {2}"
-							, mediaLibrary.EscapeSQLData(playerName), mediaLibrary.EscapeSQLData(playerParams), parentKey));
+							, mediaLibrary.EscapeSQLData(playerID), mediaLibrary.EscapeSQLData(playerParams), parentKey));
 		}
 				
 	}
