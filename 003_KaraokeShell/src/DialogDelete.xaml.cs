@@ -81,11 +81,11 @@ namespace KaraokeShell
         private async void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             int deleteMode = 1;  // 1: delete library + media / 0: delete library only / 2: delete library + move media
-            if (rb2.IsChecked == true)
+            if (rbEntriesOnly.IsChecked == true)
             {
                 deleteMode = 0;
             }
-            else if (rb3.IsChecked == true)
+            else if (rbMoveFiles.IsChecked == true)
             {
                 if (string.IsNullOrEmpty(tbMovePath.Text))
                 {

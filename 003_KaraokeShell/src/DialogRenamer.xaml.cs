@@ -124,7 +124,7 @@ namespace KaraokeShell
 			this.Close();
 		}
 
-		private void btnRenameText_Click(object sender, RoutedEventArgs e)
+		private void btnRenameTest_Click(object sender, RoutedEventArgs e)
 		{
 			Test();
 			isTested = true;
