@@ -26,7 +26,7 @@ namespace KaraokeShell
         /// This is a fresh entity with no selected player, so the player control opens with "use
         /// default" checked.
         /// </summary>
-        MediaEntityVM listViewEntity = new MediaEntityVM();
+        MediaEntityVM playerEntity = new MediaEntityVM();
 
         public DialogImport(long key)
         {
@@ -38,7 +38,7 @@ namespace KaraokeShell
         {
             // The constructor does not call this. It must run before the dialog is shown, or the
             // player list and paths stay empty.
-            cntPlayer.InitPlayer(listViewEntity);
+            cntPlayer.InitPlayer(playerEntity);
 
             txtLibraryPath.Text = App.mediaLibrary.GetLibraryPath(parentKey, true);
             txtFileExt.Text = App.config.fileTypes;

@@ -62,21 +62,21 @@ namespace KaraokeShell
                 && this.lwAll.Items.Count < 1)
             {
                 string strTmp = string.Empty;
-                int count = 0;
-                char cIndex;
+                int block = 0;
+                char cLetter;
                 string strValue;
 
-                for (count = 0; count < Transliterate.characters.Count; count++)
+                for (block = 0; block < Transliterate.characters.Count; block++)
                 {
                     string[] characterSet = null;
-                    if (Transliterate.characters.TryGetValue(count, out characterSet))
+                    if (Transliterate.characters.TryGetValue(block, out characterSet))
                     {
                         int setLength = characterSet.Length;
                         for (int index = 0; index < setLength; index++)
                         {
-                            cIndex = (char)((count << 8) + index);
+                            cLetter = (char)((block << 8) + index);
                             strValue = characterSet[index];
-                            strTmp = string.Format("{0} : {1}", cIndex, strValue).Trim();
+                            strTmp = string.Format("{0} : {1}", cLetter, strValue).Trim();
                             if (!string.IsNullOrWhiteSpace(strTmp))
                             {
                                 this.lwAll.Items.Add(strTmp);

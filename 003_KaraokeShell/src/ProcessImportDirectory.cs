@@ -64,14 +64,14 @@ namespace KaraokeShell
 							break;
 						
 						string subLibPath = libraryPath;
-						string libPath = Path.GetFileName(subFolderList[i]);
+						string folderName = Path.GetFileName(subFolderList[i]);
 						
 						long nParentKey = parentKey;
 						importFilePath = subFolderList[i];
 							
 						if(copyFolders==true)
 						{
-							subLibPath = libraryPath + @"\" + libPath;
+							subLibPath = libraryPath + @"\" + folderName;
 							
 							if(copyToLib == true) {
 								importFilePath = Path.Combine(
@@ -86,13 +86,13 @@ namespace KaraokeShell
 							if(!isTestMode) {
 								// An existing library folder of the same name under the same
 								// parent is reused instead of duplicated.
-								if(mediaLibrary.SelectSingleEntity(string.Format("SELECT * FROM Entity WHERE ParentKey = {0} AND Name = '{1}'", parentKey, mediaLibrary.EscapeSQLData(libPath))))
+								if(mediaLibrary.SelectSingleEntity(string.Format("SELECT * FROM Entity WHERE ParentKey = {0} AND Name = '{1}'", parentKey, mediaLibrary.EscapeSQLData(folderName))))
 								{
 									nParentKey = mediaLibrary.GetLong("EntityKey");
 								}
 								else {
 									var folderEntity = new MediaEntityVM { parentKey = parentKey
-										, mediaName = libPath, entityType = MediaLibrary.ENTITY_TYPE_FOLDER
+										, mediaName = folderName, entityType = MediaLibrary.ENTITY_TYPE_FOLDER
 										, mediaType = "Folder", libraryPath = libraryPath
 										, mediaPlayer = this.playerID
 										, playerParams = this.playerParams
@@ -117,7 +117,7 @@ namespace KaraokeShell
 					}
 				}
 
-				string sImporttablExts = fileExtLike;
+				string sImportableExts = fileExtLike;
 				
 				string artistName = Path.GetFileName(importPath);
 				
@@ -139,7 +139,7 @@ namespace KaraokeShell
 					
 					// The test is a substring search, so extension "mp" matches a list holding
 					// "mp3", and an empty extension always matches.
-					if(sImporttablExts.IndexOf(importFileExt, StringComparison.OrdinalIgnoreCase) < 0) {
+					if(sImportableExts.IndexOf(importFileExt, StringComparison.OrdinalIgnoreCase) < 0) {
 						logWriter.WriteLog(string.Format("\t SKIPPED : the file extention not in the list - {0}", importFileName));
 					}
 					else if(!string.IsNullOrWhiteSpace(fileNamesLike)
