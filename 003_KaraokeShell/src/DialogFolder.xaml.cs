@@ -50,8 +50,8 @@ namespace KaraokeShell
 
             cntPlayer.InitPlayer(mediaEntity);
 
-            cbFolderType.DataContext = (Configuration)App.config;
-            cbFolderTheme.DataContext = (Configuration)App.config;
+            cbFolderType.DataContext = App.config;
+            cbFolderTheme.DataContext = App.config;
         }
 
         public void PopulateData()

@@ -69,9 +69,8 @@ namespace KaraokeShell
             // after the inserted tag.
             int startIndex = this.txtNameFormat.SelectionStart;
             string insertTag = (sender as System.Windows.Controls.MenuItem).Tag.ToString();
-            int caretPos = this.txtNameFormat.SelectionStart;
 
-            this.txtNameFormat.Text = this.txtNameFormat.Text.Insert(caretPos, insertTag);
+            this.txtNameFormat.Text = this.txtNameFormat.Text.Insert(startIndex, insertTag);
             this.txtNameFormat.SelectionStart = startIndex + insertTag.Length;
         }
 

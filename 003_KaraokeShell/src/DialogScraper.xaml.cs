@@ -93,8 +93,7 @@ namespace KaraokeShell
         {
             int orig = txtNameFormat.SelectionStart;
             string replaceString = (sender as MenuItem).Tag.ToString();
-            int pos = txtNameFormat.SelectionStart;
-            txtNameFormat.Text = txtNameFormat.Text.Insert(pos, replaceString);
+            txtNameFormat.Text = txtNameFormat.Text.Insert(orig, replaceString);
             txtNameFormat.SelectionStart = orig + replaceString.Length;
         }
 

@@ -47,7 +47,7 @@ namespace KaraokeShell
                 string sScraperKey = cbScrapers.Text;
                 this.resultPath    = txtOutput.Text;
 
-                System.IO.DirectoryInfo di = Directory.CreateDirectory(resultPath);
+                Directory.CreateDirectory(resultPath);
 
                 if (string.IsNullOrWhiteSpace(sScraperKey))
                 {
