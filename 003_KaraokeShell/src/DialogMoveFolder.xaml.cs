@@ -10,8 +10,8 @@ namespace KaraokeShell
     /// </summary>
     public partial class DialogMoveFolder : MetroWindow
     {
-        public long moveFromFolderIndex = 0;
-        public long moveToFolderIndex = 0;
+        public long moveFromFolderKey = 0;
+        public long moveToFolderKey = 0;
 
         private long[] movingEntities;
         MediaEntityVM listViewEntity;
@@ -37,8 +37,8 @@ namespace KaraokeShell
             movingEntities = new long[1];
             movingEntities[0] = moveNode;
 
-            // moveFromFolderIndex is not set by this overload.
-            moveToFolderIndex = moveToNode;
+            // moveFromFolderKey is not set by this overload.
+            moveToFolderKey = moveToNode;
         }
 
         /// <summary>
@@ -67,11 +67,11 @@ namespace KaraokeShell
                     tbFolderName.Text += listViewEntity.mediaName;
                 }
 
-                moveFromFolderIndex = listViewEntity.parentKey;
-                moveToFolderIndex = moveToNode;
+                moveFromFolderKey = listViewEntity.parentKey;
+                moveToFolderKey = moveToNode;
 
-                tbFromFolder.Text = App.mediaLibrary.GetLibraryPath(moveFromFolderIndex, true);
-                tbToFolder.Text = App.mediaLibrary.GetLibraryPath(moveToFolderIndex, true);
+                tbFromFolder.Text = App.mediaLibrary.GetLibraryPath(moveFromFolderKey, true);
+                tbToFolder.Text = App.mediaLibrary.GetLibraryPath(moveToFolderKey, true);
             }
         }
 
@@ -89,7 +89,7 @@ namespace KaraokeShell
                 // Entities handled before it stay moved.
                 for (int i = 0; i < movingEntities.GetLength(0); i++)
                 {
-                    App.mediaLibrary.MoveEntity(movingEntities[i], moveToFolderIndex);
+                    App.mediaLibrary.MoveEntity(movingEntities[i], moveToFolderKey);
                 }
             }
             finally
@@ -107,7 +107,7 @@ namespace KaraokeShell
                 // reports true.
                 for (int i = 0; i < movingEntities.GetLength(0); i++)
                 {
-                    App.mediaLibrary.CopyEntity(movingEntities[i], moveToFolderIndex);
+                    App.mediaLibrary.CopyEntity(movingEntities[i], moveToFolderKey);
                 }
             }
             finally
