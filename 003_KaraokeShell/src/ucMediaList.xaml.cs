@@ -92,7 +92,7 @@ namespace KaraokeShell
 
                 // entityType 0 is a folder. Folders cannot be played or favourited, and Edit opens
                 // the folder dialog.
-                if (parent.selectedEntity.entityType == 0)
+                if (parent.selectedEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                 {
                     menuListViewPlay.IsEnabled = false;
                     menuListViewEdit.IsEnabled = true;
@@ -106,7 +106,7 @@ namespace KaraokeShell
                     menuListViewEdit.IsEnabled = (lwMediaList.SelectedItems.Count > 0);
                     // Adding to favourites is disabled when the current node is already the
                     // favourites node, NodeType -1.
-                    menuListViewFavorite.IsEnabled = !(parent.selectedNodeData.NodeType == -1);
+                    menuListViewFavorite.IsEnabled = !(parent.selectedNodeData.NodeType == EntityType.Favorities);
                     menuListViewDelete.IsEnabled = (lwMediaList.SelectedItems.Count > 0);
                     menuListViewCopy.IsEnabled = (lwMediaList.SelectedItems.Count > 0);
                     menuListViewRename.IsEnabled = (lwMediaList.SelectedItems.Count > 0);
@@ -128,7 +128,7 @@ namespace KaraokeShell
             {
                 // Folders are not played; the key comes from selectedEntity, which the menu
                 // opening or KeyDown has set.
-                if (parent.selectedEntity.entityType == 0) return;
+                if (parent.selectedEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER) return;
 
                 WebRequestHandler webRequest = new WebRequestHandler();
                 QueueHandler.StartPlay(App.selectedLibrary.LibraryKey, parent.selectedEntity.entityKey, "");
@@ -141,7 +141,7 @@ namespace KaraokeShell
             try
             {
                 parent.ShowOverlayAsync();
-                if (parent.selectedEntity.entityType == 0)
+                if (parent.selectedEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                 {
                     DialogFolder f = new DialogFolder(parent.selectedEntity.parentKey, parent.selectedEntity.entityKey);
                     f.Owner = parent;
@@ -203,7 +203,7 @@ namespace KaraokeShell
                 parent.ShowOverlayAsync();
                 // NodeType -1 is the favourites node. There, delete only clears the favourite flag
                 // and shows no confirmation dialog.
-                if (parent.selectedNodeData != null && parent.selectedNodeData.NodeType == -1)
+                if (parent.selectedNodeData != null && parent.selectedNodeData.NodeType == EntityType.Favorities)
                 {
                     for (int i = 0; i < lwMediaList.SelectedItems.Count; i++)
                     {
@@ -252,8 +252,8 @@ namespace KaraokeShell
                 // the outcome, finally clears the clipboard state, so a copy can be pasted only
                 // once.
                 if (parent.copiedNodeData == parent.pasteNodeData) return;
-                // Only entities copied from a node of type -14 can be pasted.
-                if (parent.copiedNodeData.NodeType != -14) return;
+                // Only entities copied from a folder node can be pasted.
+                if (parent.copiedNodeData.NodeType != EntityType.Folder) return;
 
                 if (parent.copiedElement == "ENTITY")
                 {
@@ -279,7 +279,7 @@ namespace KaraokeShell
         {
             if (lwMediaList.SelectedItems.Count > 0)
             {
-                if (parent.selectedEntity.entityType == 0) return;
+                if (parent.selectedEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER) return;
                 DialogScraper f = new DialogScraper(parent.selectedEntity.entityKey);
                 if (f.ScrapWiki(parent))
                 {
@@ -292,7 +292,7 @@ namespace KaraokeShell
         {
             if (lwMediaList.SelectedItems.Count > 0)
             {
-                if (parent.selectedEntity.entityType == 0) return;
+                if (parent.selectedEntity.entityType == MediaLibrary.ENTITY_TYPE_FOLDER) return;
                 DialogLyricsBatch f = new DialogLyricsBatch(parent.selectedEntity.entityKey);
                 f.Owner = parent;
                 f.ShowDialog();
