@@ -82,7 +82,7 @@ namespace KaraokeShell
                 //--Adding new
                 mediaEntity.parentKey = parentKey;
                 mediaEntity.entityType = MediaLibrary.ENTITY_TYPE_MEDIA;
-                Title = Title = App.GetResource("DIALOG_MEDIA_CAPTIONADD");
+                Title = App.GetResource("DIALOG_MEDIA_CAPTIONADD");
                 txtLibraryPath.Text = App.mediaLibrary.GetLibraryPath(mediaEntity.parentKey, true);
                 cbImport2Lib.Visibility = Visibility.Visible;
                 tabMediaStatus.Visibility = Visibility.Hidden;

@@ -349,7 +349,7 @@ namespace KaraokeShell
             dbInsert.AddText("Comment", this.Comment);
             // Setting entityKey makes later Update calls take the update path instead of inserting
             // again.
-            this.entityKey = (long)App.mediaLibrary.InsertData(dbInsert.GetQuery());
+            this.entityKey = App.mediaLibrary.InsertData(dbInsert.GetQuery());
             return this.entityKey;
         }
 

@@ -74,8 +74,7 @@ namespace KaraokeShell
             dbInsert.AddText("Wiki", this.Wiki);
             dbInsert.AddText("Lyrics", this.Lyrics);
             dbInsert.AddText("Tracks", this.Tracks);
-            long newEntityKey = App.mediaLibrary.InsertData(dbInsert.GetQuery());
-            return newEntityKey;
+            return App.mediaLibrary.InsertData(dbInsert.GetQuery());
         }
 
         public void Read(long entityKey)

@@ -103,7 +103,6 @@ namespace KaraokeShell
                     else if (obj is System.IO.MemoryStream)
                     {
                         var ms = (MemoryStream)obj;
-                        long size = ms.Length;
                         byte[] buf = new byte[ms.Length];
                         ms.Read(buf, 0, (int)ms.Length);
                         // Treats a zero second byte as a sign of UTF-16 text, as happens with
@@ -159,7 +158,7 @@ namespace KaraokeShell
                 // resize source to target
                 if (resizeImage)
                 {
-                    result = Graphics.ResizeAndSave(sourceFile, libraryPath, App .config.libraryImageWidth, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    result = Graphics.ResizeAndSave(sourceFile, libraryPath, App.config.libraryImageWidth, System.Drawing.Imaging.ImageFormat.Jpeg);
                     if (result)
                     {
                         // delete source file
@@ -238,7 +237,7 @@ namespace KaraokeShell
                     fileDlg.Multiselect = false;
                     fileDlg.DefaultExt = "jpg";
                     fileDlg.Filter = "Image Files(*.BMP;*.JPG;*.GIF;*.PNG)|*.BMP;*.JPG;*.GIF;*.PNG";
-                    System.Windows.Forms.DialogResult result = fileDlg.ShowDialog(); ;
+                    System.Windows.Forms.DialogResult result = fileDlg.ShowDialog();
 
                     if (result == System.Windows.Forms.DialogResult.OK && File.Exists(fileDlg.FileName))
                     {

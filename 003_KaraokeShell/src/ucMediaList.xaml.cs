@@ -567,7 +567,7 @@ namespace KaraokeShell
                     // refetched with the new size or filter instead of reusing the loaded
                     // entities.
                     parent.selectedNodeData.EntitiesLoaded = false;
-                    parent.selectedNodeData.DisplayCount = Converter.To<int>(newPageCount);
+                    parent.selectedNodeData.DisplayCount = newPageCount;
                     parent.mediaListVM.BuildCollection(parent.selectedNodeData, parent.selectedNodeData.LastQuery);
                     UpdateControls(true);
                 }
