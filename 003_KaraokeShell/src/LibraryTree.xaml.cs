@@ -31,7 +31,7 @@ namespace KaraokeShell
         public int               selectedLibraryKey;
         public TreeViewItem      searchNode;
         public int               lastSearchPos;
-        public long              dragStartNodeIndex = -1;
+        public long              dragStartNodeKey = -1;
         public int               searchNodeIndex  = -1;
         public string            searchKeyword    = "";
 

@@ -727,8 +727,8 @@ namespace KaraokeShell
                 Math.Abs(position.Y - parent.startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
             {
                 parent.IsDragging = true;
-                parent.dragStartNodeIndex = ((NodeData)dragNode.Tag).EntityKey;
-                DragDrop.DoDragDrop(tvLibrary, new DataObject("MOVEFOLDER", parent.dragStartNodeIndex), DragDropEffects.Move);
+                parent.dragStartNodeKey = ((NodeData)dragNode.Tag).EntityKey;
+                DragDrop.DoDragDrop(tvLibrary, new DataObject("MOVEFOLDER", parent.dragStartNodeKey), DragDropEffects.Move);
                 parent.IsDragging = false;
                 dragNode = null;
             }

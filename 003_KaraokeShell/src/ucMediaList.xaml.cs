@@ -394,7 +394,7 @@ namespace KaraokeShell
                         Math.Abs(position.Y - parent.startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
                     {
                         parent.IsDragging = true;
-                        parent.dragStartNodeIndex = parent.selectedNodeData.EntityKey;
+                        parent.dragStartNodeKey = parent.selectedNodeData.EntityKey;
 
                         DataObject data = new DataObject("MOVEMEDIAS", dragEntities);
                         // DoDragDrop blocks until the drop ends, so IsDragging is reset only after
