@@ -264,24 +264,24 @@ namespace KaraokeShell
         {
             // Leading backslashes are trimmed because Path.Combine would otherwise treat
             // libraryPath as rooted and drop the library base.
-            string relativePath = Path.Combine(App.selectedLibrary.PathOnly, "Files", this.libraryPath.TrimStart(new char[] { '\\' }));
-            if (!Directory.Exists(relativePath))
+            string targetPath = Path.Combine(App.selectedLibrary.PathOnly, "Files", this.libraryPath.TrimStart(new char[] { '\\' }));
+            if (!Directory.Exists(targetPath))
             {
-                Directory.CreateDirectory(relativePath);
+                Directory.CreateDirectory(targetPath);
             }
-            relativePath = Path.Combine(relativePath, Path.GetFileName(sourceFile));
+            targetPath = Path.Combine(targetPath, Path.GetFileName(sourceFile));
             // some content could be dropped to the library, so avoid failing on copying to the same location
-            if (relativePath != sourceFile)
+            if (targetPath != sourceFile)
             {
                 // Overwrite is false, so copying a file whose name already exists in that folder
                 // throws.
-                File.Copy(sourceFile, relativePath, false);
+                File.Copy(sourceFile, targetPath, false);
                 // Files sharing the base name are copied along, as the import's "Copy files with
                 // same name" does.
-                FileUtils.CopySameNameFiles(sourceFile, Path.GetDirectoryName(relativePath));
+                FileUtils.CopySameNameFiles(sourceFile, Path.GetDirectoryName(targetPath));
             }
-            this.mediaPath = relativePath;
-            App.WriteLog(string.Format("File written to library, library path : {0}", relativePath));
+            this.mediaPath = targetPath;
+            App.WriteLog(string.Format("File written to library, library path : {0}", targetPath));
         }
 
         //

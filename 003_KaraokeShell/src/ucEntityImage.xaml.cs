@@ -252,8 +252,8 @@ namespace KaraokeShell
             }
             else if (e.ChangedButton == MouseButton.Right && imageURI != null)
             {
-                var add = new DialogEntityImageFullSize(this.imgEntityImage);
-                add.ShowDialog();
+                var fullSizeDialog = new DialogEntityImageFullSize(this.imgEntityImage);
+                fullSizeDialog.ShowDialog();
             }
         }
     }
