@@ -26,7 +26,7 @@ namespace KaraokeShell
         public string            treeType       = "";
         
         public TreeViewItem      selectedTreeNode;
-        public MediaEntityVM[]   selectedEntities;
+        public MediaEntityVM[]   copiedEntities;
         public NodeData          selectedNodeData;
         public int               selectedLibraryKey;
         public TreeViewItem      searchNode;

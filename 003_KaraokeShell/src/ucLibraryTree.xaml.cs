@@ -590,7 +590,7 @@ namespace KaraokeShell
                 parent.pasteNodeData = parent.selectedNodeData;
                 if (parent.copiedElement == "ENTITY")
                 {
-                    MoveMedias(parent.selectedEntities, parent.pasteNodeData.EntityKey);
+                    MoveMedias(parent.copiedEntities, parent.pasteNodeData.EntityKey);
                 }
                 else
                 {

@@ -13,7 +13,7 @@ namespace KaraokeShell
     {
         private bool IsLoading;
         /// <summary>
-        /// What a drag from the list carries, kept apart from parent.selectedEntities, which holds
+        /// What a drag from the list carries, kept apart from parent.copiedEntities, which holds
         /// the songs copied for Paste.
         /// </summary>
         private MediaEntityVM[] dragEntities;
@@ -239,8 +239,8 @@ namespace KaraokeShell
         {
             parent.copiedElement = "ENTITY";
             parent.copiedNodeData = (NodeData)parent.selectedTreeNode.Tag;
-            parent.selectedEntities = new MediaEntityVM[lwMediaList.SelectedItems.Count];
-            lwMediaList.SelectedItems.CopyTo(parent.selectedEntities, 0);
+            parent.copiedEntities = new MediaEntityVM[lwMediaList.SelectedItems.Count];
+            lwMediaList.SelectedItems.CopyTo(parent.copiedEntities, 0);
         }
 
         private void menuListViewPaste_Click(object sender, RoutedEventArgs e)
@@ -258,7 +258,7 @@ namespace KaraokeShell
                 if (parent.copiedElement == "ENTITY")
                 {
                     DialogMoveFolder f = new DialogMoveFolder();
-                    f.InitDialog(parent.selectedEntities, parent.pasteNodeData.EntityKey);
+                    f.InitDialog(parent.copiedEntities, parent.pasteNodeData.EntityKey);
                     f.Owner = parent;
                     bool? result = f.ShowDialog();
                     if (result != false)
