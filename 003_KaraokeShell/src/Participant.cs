@@ -45,7 +45,7 @@ namespace KaraokeShell
         public string prevSearchQuery = string.Empty;
         public string prevSortAs = string.Empty;
         public int queueRequests = 0;
-        public DateTime lastAccces = DateTime.Now;
+        public DateTime lastAccess = DateTime.Now;
         public int lastVotePoint = 0;
 
         /// <summary>

@@ -167,7 +167,7 @@ namespace KaraokeShell
 			bool ret = true;
 			
 			// Most recently active guests come first in the export.
-			var orderedParticipannts = from entry in participantsList orderby entry.Value.lastAccces descending select entry;
+			var orderedParticipants = from entry in participantsList orderby entry.Value.lastAccess descending select entry;
 			
 			try {
 				using (XmlTextWriter xw = new System.Xml.XmlTextWriter(xmlFile, System.Text.Encoding.UTF8))
@@ -181,7 +181,7 @@ namespace KaraokeShell
 					mediaLibrary.ExportConfigNodeToXMLFile(xw);
 					mediaLibrary.ExportNavigaitonNodeToXMLFile(xw);
 					
-					foreach(KeyValuePair<string, Participant> entry in orderedParticipannts)
+					foreach(KeyValuePair<string, Participant> entry in orderedParticipants)
 					{
 						xw.WriteStartElement("Participant");
 							xw.WriteStartElement("ParticipantKey"); xw.WriteCData(entry.Value.ParticipantKey.ToString()); xw.WriteEndElement();
@@ -194,10 +194,10 @@ namespace KaraokeShell
 							xw.WriteStartElement("StatusMsg"); xw.WriteCData(entry.Value.statusMsg); xw.WriteEndElement();
 							xw.WriteStartElement("Status"); xw.WriteCData(entry.Value.isBanned ? "Banned" : "Active"); xw.WriteEndElement();
 							xw.WriteStartElement("ParticipantPicture"); xw.WriteCData(entry.Value.GetPicture(true)); xw.WriteEndElement();
-							xw.WriteStartElement("LastAccess"); xw.WriteCData(entry.Value.lastAccces.ToString()); xw.WriteEndElement();
+							xw.WriteStartElement("LastAccess"); xw.WriteCData(entry.Value.lastAccess.ToString()); xw.WriteEndElement();
 							// The mm:ss format drops hours, so 1 hour 5 minutes idle shows as
 							// 05:00.
-							xw.WriteStartElement("IdleTime"); xw.WriteCData(DateTime.Now.Subtract(entry.Value.lastAccces).ToString(@"mm\:ss")); xw.WriteEndElement();
+							xw.WriteStartElement("IdleTime"); xw.WriteCData(DateTime.Now.Subtract(entry.Value.lastAccess).ToString(@"mm\:ss")); xw.WriteEndElement();
 							xw.WriteStartElement("QueueRequests"); xw.WriteCData(entry.Value.queueRequests.ToString()); xw.WriteEndElement();
 							xw.WriteStartElement("LastVote"); xw.WriteCData(entry.Value.lastVotePoint.ToString()); xw.WriteEndElement();
 							xw.WriteStartElement("LastPlayedSong"); xw.WriteCData(entry.Value.lastPlayedSong); xw.WriteEndElement();

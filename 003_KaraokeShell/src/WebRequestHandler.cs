@@ -140,7 +140,7 @@ namespace KaraokeShell
                     if (participant != null)
                     {
                         participant.libraryKey = libraryKey;
-                        participant.lastAccces = DateTime.Now;
+                        participant.lastAccess = DateTime.Now;
                         participant.deviceInfo = request.UserAgent;
                         mediaLibrary.participant = participant;
 
@@ -153,12 +153,12 @@ namespace KaraokeShell
                         if (QueueHandler.isVoting && !participant.isAdmin
                             && participant.isVoteAllowed && !participant.isVoted)
                         {
-                            string action2 = col.Get("action");
+                            string requestedAction = col.Get("action");
 
-                            if (!string.IsNullOrWhiteSpace(action2))
+                            if (!string.IsNullOrWhiteSpace(requestedAction))
                             {
-                                action2 = action2.ToUpper();
-                                if (action2.IndexOf("VOTE") < 0)
+                                requestedAction = requestedAction.ToUpper();
+                                if (requestedAction.IndexOf("VOTE") < 0)
                                 {
                                     return ReDirect("vote");
                                 }
@@ -893,11 +893,11 @@ namespace KaraokeShell
             bool gotXML = true;
 
             ipAddress = ipAddress.Replace('.', '_').Replace(':', '_');
-            string fileName_URL = Path.Combine(App.config.envPathTemp, ipAddress);
+            string tempFileBase = Path.Combine(App.config.envPathTemp, ipAddress);
 
-            string xmlFilePath = fileName_URL + ".xml";
-            string xslFilePath = fileName_URL + ".xsl";
-            string htmlFilePath = fileName_URL + ".html";
+            string xmlFilePath = tempFileBase + ".xml";
+            string xslFilePath = tempFileBase + ".xsl";
+            string htmlFilePath = tempFileBase + ".html";
 
             //Output String
             string msgStr = "<HTML><BODY> Page render error! </BODY> </HTML>";
@@ -993,9 +993,9 @@ namespace KaraokeShell
 
         private static string GetBoundary(String ctype)
         {
-            string boudary1 = "--";
-            string boundry2 = ctype.Split(';')[1];
-            return boudary1 + boundry2.Split('=')[1];
+            string prefix = "--";
+            string boundaryParam = ctype.Split(';')[1];
+            return prefix + boundaryParam.Split('=')[1];
         }
 
         public bool ParsePostData()
@@ -1003,7 +1003,7 @@ namespace KaraokeShell
             string Boundary = GetBoundary(request.ContentType);
 
             System.IO.Stream body = request.InputStream;
-            long Encoding = request.ContentLength64;
+            long contentLength = request.ContentLength64;
             bool result = true;
             IDictionary<string, string> Fields = new Dictionary<string, string>();
             string key = "";
@@ -1074,7 +1074,7 @@ namespace KaraokeShell
                                 {
                                     using (FileStream fileStream = new FileStream(fileName, System.IO.FileMode.Create, FileAccess.Write, FileShare.Write))
                                     {
-                                        streamSize = Encoding - bytNo;
+                                        streamSize = contentLength - bytNo;
                                         streamSize -= Boundary.Length - 2 - 2 - 2;
 
                                         byte[] byteBuffer = new byte[8192];
