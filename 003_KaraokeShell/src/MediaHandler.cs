@@ -160,26 +160,26 @@ namespace KaraokeShell
         public string CreateTempFiles(string paramFile)
         {
 
-            string newFile, newPath;
+            string newFile, sourceFolder;
             string fileTitle, fileExt;
 
             // Create temporary file names in old path
             var gid = Guid.NewGuid();
             newFile = gid.ToString("N"); // it returns standard string format
-            newPath = Path.GetDirectoryName(paramFile); 
+            sourceFolder = Path.GetDirectoryName(paramFile); 
             fileTitle = Path.GetFileNameWithoutExtension(paramFile);
             fileExt = Path.GetExtension(paramFile);
 
             // Look for all files with same filename
-            var orgFiles = Directory.GetFiles(newPath, "{0}.*".FormatWith(fileTitle));
+            var orgFiles = Directory.GetFiles(sourceFolder, "{0}.*".FormatWith(fileTitle));
 
             // Copy again into the temporary directory
-            var oldFile = string.Empty;
+            var tempCopy = string.Empty;
             foreach (var s in orgFiles) {
-                oldFile = Path.Combine(App.config.envPathTemp, "{0}{1}".FormatWith(newFile, Path.GetExtension(s)));
-                File.Copy(s, oldFile);
+                tempCopy = Path.Combine(App.config.envPathTemp, "{0}{1}".FormatWith(newFile, Path.GetExtension(s)));
+                File.Copy(s, tempCopy);
                 // Each copy is queued for later deletion through deleteFileList.
-                App.config.deleteFileList.Add(oldFile);
+                App.config.deleteFileList.Add(tempCopy);
             }
             newFile = Path.Combine(App.config.envPathTemp, "{0}{1}".FormatWith(newFile, fileExt));
 

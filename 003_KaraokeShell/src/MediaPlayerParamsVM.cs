@@ -55,8 +55,7 @@ namespace KaraokeShell
             ib.AddText("BGVideo", this.BGVideo);
             ib.AddText("BGColor", this.BGColor);
 
-            long rowKey = App.mediaLibrary.InsertData(ib.GetQuery());
-            return rowKey;
+            return App.mediaLibrary.InsertData(ib.GetQuery());
 
         }
 

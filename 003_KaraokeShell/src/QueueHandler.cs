@@ -286,9 +286,9 @@ namespace KaraokeShell
 
                     if (!ipAddress.IsEmpty())
                     {
-                        Participant scoringPart = App.participants.GetParticipant(ipAddress);
-                        scoringPart.lastPlayedSong = mediaEntity.mediaName + " - " + mediaEntity.artistName;
-                        scoringPart.lastPlayedTime = DateTime.Now;
+                        Participant singer = App.participants.GetParticipant(ipAddress);
+                        singer.lastPlayedSong = mediaEntity.mediaName + " - " + mediaEntity.artistName;
+                        singer.lastPlayedTime = DateTime.Now;
                     }
 
                     MediaPlayerParamsVM mediaParams = new MediaPlayerParamsVM();
