@@ -87,7 +87,7 @@ namespace KaraokeShell
                             }
                             else
                             {
-                                App.logWriter.WriteLog(Extensions.FormatWith("Announce screen background video file does not exists, File : {0}", bgVideo));
+                                App.logWriter.WriteLog("Announce screen background video file does not exists, File : {0}".FormatWith(bgVideo));
                                 return false;
                             }
 
@@ -109,7 +109,7 @@ namespace KaraokeShell
                             }
                             else
                             {
-                                App.logWriter.WriteLog(Extensions.FormatWith("Announce screen background image file does not exists, File : {0}", bgImageFile));
+                                App.logWriter.WriteLog("Announce screen background image file does not exists, File : {0}".FormatWith(bgImageFile));
                                 return false;
                             }
 
@@ -147,7 +147,7 @@ namespace KaraokeShell
                         }
                         else
                         {
-                            App.logWriter.WriteLog(Extensions.FormatWith("Announce screen background web page file does not exists, File : {0}", bgPageFile));
+                            App.logWriter.WriteLog("Announce screen background web page file does not exists, File : {0}".FormatWith(bgPageFile));
                             return false;
                         }
 
@@ -231,7 +231,7 @@ namespace KaraokeShell
                             }
                             catch (Exception ex)
                             {
-                                App.logWriter.WriteLog(Extensions.FormatWith("Announce screen timer finished, closing window failed  : {0}", ex.Message));
+                                App.logWriter.WriteLog("Announce screen timer finished, closing window failed  : {0}".FormatWith(ex.Message));
                             }
                         }
                     };
@@ -323,7 +323,7 @@ namespace KaraokeShell
                         // AutoReset false makes it fire once.
                         System.Timers.Timer dt = new System.Timers.Timer(countDown*1000);
                         dt.AutoReset = false;
-                        dt.Elapsed += (s, ex) =>
+                        dt.Elapsed += (s, e) =>
                         {
                             App.queueHandler.CloseAnnounceWindow(true);
                         };
@@ -335,7 +335,7 @@ namespace KaraokeShell
             }
             catch (Exception ex)
             {
-                App.logWriter.WriteLog(Extensions.FormatWith("Announce screen error : {0}", ex.Message));
+                App.logWriter.WriteLog("Announce screen error : {0}".FormatWith(ex.Message));
             }
         }
 

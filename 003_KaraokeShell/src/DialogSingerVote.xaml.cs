@@ -20,7 +20,7 @@ namespace KaraokeShell
         public bool finalSound = false;
         public bool isRandom = false;
         public int randomCriteriaCount = 0;
-        public string scoringMehod = "Random";
+        public string scoringMethod = "Random";
         public int finalScore = 0;
         public ObservableCollection<Voter> scoreTable = new ObservableCollection<Voter>();
         public QueueEntity queueRequest;
@@ -335,13 +335,13 @@ namespace KaraokeShell
                 CalculateScore();
             }
         }
-        public void AddScore(string scorCriteria, int score)
+        public void AddScore(string voterName, int score)
         {
             try
             {
                 // New rows go to the top of the list. VoterNumber is the count before insertion
                 // plus one, so the first vote is 1 and the list reads newest first.
-                scoreTable.Insert(0, new Voter { VoterNumber = scoreTable.Count + 1, VoterName = scorCriteria, VoterScore = score });
+                scoreTable.Insert(0, new Voter { VoterNumber = scoreTable.Count + 1, VoterName = voterName, VoterScore = score });
                 if (dgScores.Visibility != Visibility.Visible)
                 {
                     dgScores.Visibility = Visibility.Visible;
@@ -409,7 +409,7 @@ namespace KaraokeShell
                     if (scoreCriteriaIndex < scoreCriteriaList.Count())
                     {
                         scoreCriteriaIndex++;
-                        scoreAction = (Action)(() =>
+                        scoreAction = () =>
                         {
                             try
                             {
@@ -420,7 +420,7 @@ namespace KaraokeShell
                                 scoreTimer.Enabled = false;
                                 App.logWriter.LogException("Random score add error", e2);
                             }
-                        });
+                        };
                         this.Dispatcher.BeginInvoke(scoreAction);
                     }
                     else
@@ -428,7 +428,7 @@ namespace KaraokeShell
                         // After the last criterion the timer is stopped and the average is
                         // computed once, on the UI thread.
                         scoreTimer.Enabled = false;
-                        calculateAction = (Action)(() =>
+                        calculateAction = () =>
                         {
                             try
                             {
@@ -440,7 +440,7 @@ namespace KaraokeShell
                                 App.logWriter.LogException("Random score calculate error", e3);
                             }
 
-                        });
+                        };
                         this.Dispatcher.BeginInvoke(calculateAction);
                     }
                 });
@@ -454,8 +454,8 @@ namespace KaraokeShell
                 isRandom = false;
                 // The method is read on every vote; any value other than RANDOM, case ignored, is
                 // treated as audience voting.
-                scoringMehod = App.config.GetConfig("/Configuration/Scoring/ScoringMethod", "Random").ToUpper();
-                if (scoringMehod == "RANDOM")
+                scoringMethod = App.config.GetConfig("/Configuration/Scoring/ScoringMethod", "Random").ToUpper();
+                if (scoringMethod == "RANDOM")
                 {
                     lblVote.Visibility = System.Windows.Visibility.Hidden;
                     // Zero heights remove the empty label space so the random rows and score move
@@ -469,8 +469,8 @@ namespace KaraokeShell
                     QueueHandler.isVoting = true;
                     lblVote.Visibility = System.Windows.Visibility.Visible;
                     StartVoteTimer();
-                    string voteSound = App.config.GetConfig("/Configuration/Scoring/Sounds/VoteScreenSound", "");
-                    string soundFile = App.config.LocateRunTimeFile(voteSound);
+                    string screenSoundFile = App.config.GetConfig("/Configuration/Scoring/Sounds/VoteScreenSound", "");
+                    string soundFile = App.config.LocateRunTimeFile(screenSoundFile);
                     if (File.Exists(soundFile))
                     {
                         voteScreenPlayer.Source = new Uri(soundFile);
