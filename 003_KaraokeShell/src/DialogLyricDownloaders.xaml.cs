@@ -13,14 +13,14 @@ namespace KaraokeShell {
 
         /// <summary>
         /// True until an existing entry is picked in the combo; OK uses it to choose between
-        /// appending a new Downloader node and editing the one named by playerName.
+        /// appending a new Downloader node and editing the one named by downloaderName.
         /// </summary>
         bool bAddingNew = true;
         /// <summary>
         /// Name of the entry being edited, used as the XPath key when saving; it is only updated on
         /// selecting an existing entry or when OK appends a new one.
         /// </summary>
-        string playerName = "";
+        string downloaderName = "";
         string errorMsg = string.Empty;
 
         public DialogLyricDownloaders() {
@@ -30,7 +30,7 @@ namespace KaraokeShell {
             tabDownloaderTest.Visibility = System.Windows.Visibility.Collapsed;
         }
 
-        public void LoadPlayers() {
+        public void LoadDownloaders() {
             foreach (LyricDownloaders ld in App.config.lyricDownloaders.Values) {
                 cbLyrics.Items.Add(ld.downloaderName);
             }
@@ -72,7 +72,7 @@ namespace KaraokeShell {
             // The combo items were filled from the dictionary's values, so each name is expected
             // to be a key; a missing key throws here.
             LyricDownloaders ld = App.config.lyricDownloaders[ cbLyrics.SelectedItem.ToString() ];
-            playerName = ld.downloaderName;
+            downloaderName = ld.downloaderName;
             txtLyricsPath.Text = ld.handlerPath;
             txtParams.Text = ld.commandParam;
             cbOutput.SelectedIndex = ld.resultConsole ? 1 : 0;
@@ -81,7 +81,7 @@ namespace KaraokeShell {
         }
 
         private void Window_Loaded_1(object sender, RoutedEventArgs e) {
-            LoadPlayers();
+            LoadDownloaders();
         }
 
         bool CheckValidity() {
@@ -121,12 +121,12 @@ namespace KaraokeShell {
                 return;
             }
 
-            // playerName is still empty or the last selected entry when adding new; it is only set
+            // downloaderName is still empty or the last selected entry when adding new; it is only set
             // to the typed name after confirmation.
             MessageDialogResult result = await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(
                     this,
                     App.GetResource("DIALOG_LYRICSCONFIG_CONFIRM"),
-                    App.GetResource("DIALOG_LYRICSCONFIG_ASK2SAVE").FormatWith(playerName),
+                    App.GetResource("DIALOG_LYRICSCONFIG_ASK2SAVE").FormatWith(downloaderName),
                     MessageDialogStyle.AffirmativeAndNegative);
 
 
@@ -136,7 +136,7 @@ namespace KaraokeShell {
 
             try {
                 if (bAddingNew) {
-                    playerName = cbLyrics.Text;
+                    downloaderName = cbLyrics.Text;
                     // Path and Params sit in CDATA; the name and result file are escaped, so an
                     // apostrophe or ampersand in them reads back as typed.
                     string newContent = string.Format(
@@ -147,7 +147,7 @@ namespace KaraokeShell {
                                                         <ResultConsole>{3}</ResultConsole>
                                                         <ResultFile>{4}</ResultFile>
                                                     </Downloader>",
-                    System.Security.SecurityElement.Escape(playerName),
+                    System.Security.SecurityElement.Escape(downloaderName),
                     txtLyricsPath.Text,
                     this.txtParams.Text,
                     cbOutput.SelectedIndex,
@@ -167,7 +167,7 @@ namespace KaraokeShell {
                     }
                     this.Close();
                 } else {
-                    // Fields are written under the old playerName first, because the XPath in
+                    // Fields are written under the old downloaderName first, because the XPath in
                     // SaveConfig finds the node by its current Name attribute; renaming first
                     // would make those lookups miss.
                     SaveConfig("Path", txtLyricsPath.Text);
@@ -175,16 +175,16 @@ namespace KaraokeShell {
                     SaveConfig("ResultConsole", cbOutput.SelectedIndex.ToString());
                     SaveConfig("ResultFile", txtResultFile.Text);
 
-                    string newPlayerName = cbLyrics.Text.Trim();
-                    if (playerName != newPlayerName) {
+                    string newDownloaderName = cbLyrics.Text.Trim();
+                    if (downloaderName != newDownloaderName) {
                         try {
-                            string oldName = string.Format("//Configuration/LyricDownloaders/Downloader[@Name=\"{0}\"]", playerName);
+                            string oldName = string.Format("//Configuration/LyricDownloaders/Downloader[@Name=\"{0}\"]", downloaderName);
                             XmlNode theNode = App.config.configXml.SelectSingleNode(oldName);
                             // If no node matches the old name, SelectSingleNode returns null and
                             // this throws; the inner catch logs it and the save still goes ahead.
-                            theNode.Attributes["Name"].InnerText = newPlayerName;
+                            theNode.Attributes["Name"].InnerText = newDownloaderName;
                         } catch (Exception ex) {
-                            App.logWriter.WriteLog(string.Format("Configuration write error: {0}, Error : {1}", playerName, ex.Message));
+                            App.logWriter.WriteLog(string.Format("Configuration write error: {0}, Error : {1}", downloaderName, ex.Message));
                         }
                     }
 
@@ -203,12 +203,12 @@ namespace KaraokeShell {
         }
 
         /// <summary>
-        /// Writes one child element of the downloader named by playerName; errors are logged, never
+        /// Writes one child element of the downloader named by downloaderName; errors are logged, never
         /// thrown, so the caller saves even if one field failed.
         /// </summary>
         void SaveConfig(string nodeName, string nodeVal, bool cData = false) {
             try {
-                string xpath = string.Format("//Configuration/LyricDownloaders/Downloader[@Name=\"{0}\"]/{1}", playerName, nodeName);
+                string xpath = string.Format("//Configuration/LyricDownloaders/Downloader[@Name=\"{0}\"]/{1}", downloaderName, nodeName);
                 XmlNodeList nodes = App.config.configXml.SelectNodes(xpath);
                 if (nodes != null) {
                     if (cData) {
