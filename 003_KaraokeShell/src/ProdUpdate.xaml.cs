@@ -16,8 +16,8 @@ namespace KaraokeShell
         public bool prodUpdated = false;
         public string ErrorMsg = string.Empty;
         System.Net.WebClient client = new System.Net.WebClient();
-        public string productUdateMessage = "There is new version [{0}] released, do you want to update?";
-        public string productUdateTitle = "Product Update";
+        public string productUpdateMessage = "There is new version [{0}] released, do you want to update?";
+        public string productUpdateTitle = "Product Update";
 
         private long fileSize = 0;
 
@@ -30,27 +30,25 @@ namespace KaraokeShell
             this.SetupURL = "http://www.updates.example/products/ks/ks_setup.exe";
             this.updateFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ks_setup.exe");
             this.CurrentVersion =  Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            productUdateTitle = string.Format("Product Update : {0}", this.ProductName);
-            this.Title = productUdateTitle;
+            productUpdateTitle = string.Format("Product Update : {0}", this.ProductName);
+            this.Title = productUpdateTitle;
         }
 
         public async void CheckUpdate()
         {
             try
             {
-                string strMessage = string.Empty;
-
                 // Read the awnser
                 System.Xml.Linq.XDocument srcTree = System.Xml.Linq.XDocument.Load(this.client.OpenRead(VersionURL));
                 // Parse the Version
-                System.Version newVersion = new System.Version(this.CurrentVersion);
+                System.Version installedVersion = new System.Version(this.CurrentVersion);
                 System.Version onlineVersion = new System.Version(srcTree.Root.Element("version").Value);
 
-                prodUpdated = onlineVersion > newVersion;
+                prodUpdated = onlineVersion > installedVersion;
 
                 if (prodUpdated)
                 {
-                    MessageDialogResult result = await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUdateTitle, string.Format(this.productUdateMessage, onlineVersion.ToString()), MessageDialogStyle.AffirmativeAndNegative);
+                    MessageDialogResult result = await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUpdateTitle, string.Format(this.productUpdateMessage, onlineVersion.ToString()), MessageDialogStyle.AffirmativeAndNegative);
                     switch (result)
                     {
                         case MessageDialogResult.Affirmative:
@@ -67,7 +65,7 @@ namespace KaraokeShell
                 }
                 else
                 {
-                    await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUdateTitle, "There is no update yet!", MessageDialogStyle.Affirmative);
+                    await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUpdateTitle, "There is no update yet!", MessageDialogStyle.Affirmative);
                 }
             }
             catch (Exception ex)
@@ -79,8 +77,8 @@ namespace KaraokeShell
         void client_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
             double bytesIn, totalBytes;
-            bytesIn = double.Parse(e.BytesReceived.ToString());
-            totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            bytesIn = e.BytesReceived;
+            totalBytes = e.TotalBytesToReceive;
             double progress = (bytesIn / totalBytes) * 100;
             this.fileSize = (long)totalBytes;
 
@@ -112,12 +110,12 @@ namespace KaraokeShell
         {
             if (!System.IO.File.Exists(this.updateFilePath) || this.fileSize == 0)
             {
-                await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUdateTitle, "Downloaded update file not found!", MessageDialogStyle.Affirmative);
+                await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUpdateTitle, "Downloaded update file not found!", MessageDialogStyle.Affirmative);
                 this.Close();
                 return;
             }
 
-            MessageDialogResult dres = await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUdateTitle, "The current application will be closed and start the new downloaded update setup, Continue?", MessageDialogStyle.AffirmativeAndNegative);
+            MessageDialogResult dres = await DialogManager.ShowMessageAsync(App.libraryEditor, this.productUpdateTitle, "The current application will be closed and start the new downloaded update setup, Continue?", MessageDialogStyle.AffirmativeAndNegative);
             switch (dres)
             {
                 case MessageDialogResult.Affirmative:
