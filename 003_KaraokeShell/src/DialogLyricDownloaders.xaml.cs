@@ -154,7 +154,6 @@ namespace KaraokeShell {
                     System.Security.SecurityElement.Escape(txtResultFile.Text) );
                     XmlDocument xd = new XmlDocument();
                     xd.LoadXml(newContent);
-                    XmlNode newElem = xd.SelectSingleNode("//LyricDownloaders");
                     XmlNode root = App.config.configXml.SelectSingleNode("//Configuration/LyricDownloaders");
                     // The node comes from another XmlDocument, so it must be imported into the
                     // config document before AppendChild, which would otherwise throw.
@@ -178,8 +177,8 @@ namespace KaraokeShell {
                     string newDownloaderName = cbLyrics.Text.Trim();
                     if (downloaderName != newDownloaderName) {
                         try {
-                            string oldName = string.Format("//Configuration/LyricDownloaders/Downloader[@Name=\"{0}\"]", downloaderName);
-                            XmlNode theNode = App.config.configXml.SelectSingleNode(oldName);
+                            string xpath = string.Format("//Configuration/LyricDownloaders/Downloader[@Name=\"{0}\"]", downloaderName);
+                            XmlNode theNode = App.config.configXml.SelectSingleNode(xpath);
                             // If no node matches the old name, SelectSingleNode returns null and
                             // this throws; the inner catch logs it and the save still goes ahead.
                             theNode.Attributes["Name"].InnerText = newDownloaderName;
