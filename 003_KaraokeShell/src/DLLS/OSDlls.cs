@@ -11,22 +11,22 @@ namespace KaraokeShell.DLLS
     {
         public static void ApplyOSDlls()
         {
-            string targetDir = string.Empty;
+            string sourceDir = string.Empty;
             // A pointer size above 4 bytes means a 64-bit process.
             if (IntPtr.Size > 4)
             {
                 App.logWriter.WriteLog("Loading I64 libraries");
-                targetDir = Path.Combine(App.config.exePath, @"DllS\i64");
+                sourceDir = Path.Combine(App.config.exePath, @"DllS\i64");
             }
             else
             {
                 App.logWriter.WriteLog("Loading x86 libraries");
-                targetDir = Path.Combine(App.config.exePath, @"DllS\x86");
+                sourceDir = Path.Combine(App.config.exePath, @"DllS\x86");
             }
 
             try
             {
-                string[] fileList = Directory.GetFiles(targetDir);
+                string[] fileList = Directory.GetFiles(sourceDir);
                 foreach (string srcFile in fileList)
                 {
                     string destFile = Path.Combine(App.config.exePath, Path.GetFileName(srcFile));
