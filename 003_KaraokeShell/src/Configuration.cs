@@ -402,12 +402,12 @@ namespace KaraokeShell
         {
             try
             {
-                XmlNode nodeTmp = configXml.SelectSingleNode(xmlPath);
-                XmlNode nodeCfg = tmplDoc.SelectSingleNode(xmlPath);
+                XmlNode nodeCfg = configXml.SelectSingleNode(xmlPath);
+                XmlNode nodeTmp = tmplDoc.SelectSingleNode(xmlPath);
 
                 if (nodeTmp != null && nodeCfg != null)
                 {
-                    nodeTmp.InnerText = nodeCfg.InnerText;
+                    nodeCfg.InnerText = nodeTmp.InnerText;
                 }
 
             } catch (System.Exception ex)
@@ -751,7 +751,6 @@ namespace KaraokeShell
         public string GetFilePath(string fileURL, bool fromWeb = true, LibraryVM activeLibrary = null)
         {
             int posn = -1;
-            string webPath = App.config.templatePath;
             if ((posn = fileURL.IndexOf("TEMPLATE://", StringComparison.OrdinalIgnoreCase)) > -1)
             {
                 fileURL = App.config.templatePath + @"\" + fileURL.Substring(posn + "TEMPLATE://".Length);
