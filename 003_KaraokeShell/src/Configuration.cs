@@ -455,8 +455,7 @@ namespace KaraokeShell
 
         public int GetConfigInt(string configName)
         {
-            string ret = GetConfig(configName);
-            return Converter.ConvertToInt(ret);
+            return Converter.ConvertToInt(GetConfig(configName));
         }
         public bool GetConfigBool(string configName)
         {

@@ -322,8 +322,7 @@ namespace KaraokeShell
             if (rawName.IsEmpty()) { return ""; }
 
             // replace all single quotes in filename unless it is already escaped
-            string e_str = rawName.Replace("'", "''");
-            return e_str;
+            return rawName.Replace("'", "''");
         }
 
         public string EscapeHTMLText(string rawText)

@@ -14,8 +14,7 @@ namespace KaraokeShell
         {
             if (rawName.IsEmpty()) return "";
 
-            string escaped = rawName.Replace("'", "''");
-            return escaped;
+            return rawName.Replace("'", "''");
         }
     }
 }

@@ -249,8 +249,7 @@ namespace KaraokeShell
                     // Only the matched prefix length is removed; "The Beatles" with prefix "The"
                     // gives "Beatles", but "Theme" also loses "The" since no word boundary is
                     // required.
-                    string modifiedEntityName = entityName.Substring(m.Length).TrimStart();
-                    return modifiedEntityName;
+                    return entityName.Substring(m.Length).TrimStart();
                 }
             }
             return entityName;
