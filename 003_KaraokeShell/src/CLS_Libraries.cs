@@ -146,7 +146,7 @@ namespace KaraokeShell
                 // A name that resolves nowhere also falls through to here. It is cached with the
                 // default image, so later calls skip the disk checks even if the file appears
                 // afterwards.
-                if (entityType == 0)
+                if (entityType == MediaLibrary.ENTITY_TYPE_FOLDER)
                     imgPath = App.config.defaultFolderImage;
                 else
                     imgPath = App.config.defaultEntityImage;
