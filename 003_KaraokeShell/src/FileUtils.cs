@@ -14,7 +14,7 @@ namespace KaraokeShell
 			{
 				string path = Path.GetDirectoryName(sourceFile);
 				string extension = Path.GetExtension(sourceFile);
-				string filename = Path.GetFileNameWithoutExtension(sourceFile);
+				string baseName = Path.GetFileNameWithoutExtension(sourceFile);
 
 				int fileIndex = 0;
 				string fileName = string.Empty;
@@ -23,7 +23,7 @@ namespace KaraokeShell
 				// yet.
 				while (true)
 				{
-					fileName = "{0}\\{1}_{2}{3}".FormatWith(path, filename, fileIndex++, extension);
+					fileName = "{0}\\{1}_{2}{3}".FormatWith(path, baseName, fileIndex++, extension);
 					if (!File.Exists(fileName))
 					{
 						break;
