@@ -387,7 +387,7 @@ namespace KaraokeShell
             defaultParticipantImage = LocateTemplateImageFile(GetConfig("/Configuration/Template/ParticipantImage", "participant.jpg"));
         }
 
-        #region Misello
+        #region Misc
 
         public bool SingleRun()
         {
