@@ -6,7 +6,7 @@ namespace KaraokeShell
 {
     public class ProcessNameMerge : BaseProcess
     {
-        public ObservableCollection<NameMergeVM> splitList;
+        public ObservableCollection<NameMergeVM> mergeList;
         public int totalMedias;
 
         public override void Run()
@@ -16,7 +16,7 @@ namespace KaraokeShell
             int processed = 0;
             // Renames only entries that are both affected and included; processed counts those
             // renames, not every entry in the list.
-            foreach ( NameMergeVM nameMergeVM in splitList)
+            foreach ( NameMergeVM nameMergeVM in mergeList)
             {
                 if (IsCanceled())
                 {

@@ -685,7 +685,7 @@ namespace KaraokeShell
                 });
             }
 
-            RunProcess(App.GetResource("MENU_LIBRARY_NAME_MERGE"), new ProcessNameMerge() { splitList = mergeList, totalMedias = mergeList.Count(item => item.IsAffected) });
+            RunProcess(App.GetResource("MENU_LIBRARY_NAME_MERGE"), new ProcessNameMerge() { mergeList = mergeList, totalMedias = mergeList.Count(item => item.IsAffected) });
             LoadTreeNodeMedias(true);
         }
 
