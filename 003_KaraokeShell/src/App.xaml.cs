@@ -38,7 +38,7 @@ namespace KaraokeShell
         public static WebRequest webRequest = null;
         public static Participant participant = null;
         public static System.Diagnostics.Process mediaPlayer = null;
-        public static bool isManuallyStoped = false;
+        public static bool isManuallyStopped = false;
         public static bool isStartedWithEmptyLibrary = false;
 
         /// <summary>

@@ -924,7 +924,7 @@ namespace KaraokeShell
             }
         }
 
-        public void ExportNavigaitonNodeToXMLFile(XmlTextWriter xmlWriter)
+        public void ExportNavigationNodeToXMLFile(XmlTextWriter xmlWriter)
         {
             if (navigationNodes.Count > 0)
             {
@@ -1035,7 +1035,7 @@ namespace KaraokeShell
                     xmlWriter.WriteStartElement("MediaLibrary");
 
                     ExportConfigNodeToXMLFile(xmlWriter);
-                    ExportNavigaitonNodeToXMLFile(xmlWriter);
+                    ExportNavigationNodeToXMLFile(xmlWriter);
                     ExportEntitiesToXMLFile(xmlWriter);
 
                     xmlWriter.WriteEndElement();

@@ -179,7 +179,7 @@ namespace KaraokeShell
 					
 					xw.WriteStartElement("Participants");
 					mediaLibrary.ExportConfigNodeToXMLFile(xw);
-					mediaLibrary.ExportNavigaitonNodeToXMLFile(xw);
+					mediaLibrary.ExportNavigationNodeToXMLFile(xw);
 					
 					foreach(KeyValuePair<string, Participant> entry in orderedParticipants)
 					{

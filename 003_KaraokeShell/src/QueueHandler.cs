@@ -235,7 +235,7 @@ namespace KaraokeShell
                                 }
 
                                 //stop and start has delay
-                                if(!App.isManuallyStoped)
+                                if(!App.isManuallyStopped)
                                 {
                                     if (stopped  && App.config.GetConfigInt("/Configuration/Queue/QueueDelay") > 0)
                                         Thread.Sleep(App.config.GetConfigInt("/Configuration/Queue/QueueDelay") * 1000);
@@ -309,9 +309,9 @@ namespace KaraokeShell
 
                     if (mediaHandler.HandlerLocated)
                     {
-                        App.isManuallyStoped = true;
+                        App.isManuallyStopped = true;
                         StopPlay();
-                        App.isManuallyStoped = false;
+                        App.isManuallyStopped = false;
 
                         App.mediaPlayer = mediaHandler.ExecHandler(lib, mediaEntity, mediaParams);
                         App.mediaPlayer.EnableRaisingEvents = true;
@@ -320,7 +320,7 @@ namespace KaraokeShell
                             // next in queue
                             if (App.config.GetConfigBool("/Configuration/Queue/AutoPlay"))
                             {
-                                if (!App.isManuallyStoped)
+                                if (!App.isManuallyStopped)
                                 {
                                     //show voting window
                                     if (IsCheck.ScoringAllowed())
@@ -336,7 +336,7 @@ namespace KaraokeShell
                             }
                             else
                             {
-                                if (!App.isManuallyStoped) //player exited
+                                if (!App.isManuallyStopped) //player exited
                                 {
                                     App.queueHandler.StopQueue();
                                 }
@@ -501,7 +501,7 @@ namespace KaraokeShell
                     xmlWriter.WriteStartDocument();
                     xmlWriter.WriteStartElement("MediaLibrary");
                     mediaLibrary.ExportConfigNodeToXMLFile(xmlWriter);
-                    mediaLibrary.ExportNavigaitonNodeToXMLFile(xmlWriter);
+                    mediaLibrary.ExportNavigationNodeToXMLFile(xmlWriter);
 
                     // one connection of this request's own for each library the queue holds songs of
                     Dictionary<int, MediaLibrary> entityLibraries = new Dictionary<int, MediaLibrary>();

@@ -300,7 +300,7 @@ namespace KaraokeShell
                         if (!QueueHandler.isVoting)
                         {
                             QueueHandler.isVoting = true;
-                            App.isManuallyStoped = true;
+                            App.isManuallyStopped = true;
                             QueueHandler.ShowVoteWindow();
                         }
                         ReDirect("adminpage");
@@ -589,7 +589,7 @@ namespace KaraokeShell
                         }
                         else
                         {
-                            App.isManuallyStoped = true;
+                            App.isManuallyStopped = true;
                             App.queueHandler.StopQueue();
                             return ReDirect("queue", returnURL);
                         }
@@ -601,7 +601,7 @@ namespace KaraokeShell
                         }
                         else
                         {
-                            App.isManuallyStoped = true;
+                            App.isManuallyStopped = true;
                             App.queueHandler.PlayNext();
 
                             return ReDirect("queue", returnURL);
