@@ -167,7 +167,7 @@ namespace KaraokeShell
             if (libraries.Count < 1)
             {
                 isStartedWithEmptyLibrary = true;
-                StartupUri = new Uri(@"dialogwizard.xaml", UriKind.Relative);
+                StartupUri = new Uri(@"DialogWizard.xaml", UriKind.Relative);
                 return;
             }
 
