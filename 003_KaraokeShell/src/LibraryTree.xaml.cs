@@ -331,10 +331,10 @@ namespace KaraokeShell
         #region "Menu: Configuration"
             private void MenuEditConfig_Click(object sender, RoutedEventArgs e)
             {
-                XmlConfigEdit.MainWindow configWindows = new XmlConfigEdit.MainWindow();
-                configWindows.BuildConfigWindow(App.config.configFile, "*");
-                configWindows.Owner = this;
-                configWindows.ShowDialog();
+                XmlConfigEdit.MainWindow configWindow = new XmlConfigEdit.MainWindow();
+                configWindow.BuildConfigWindow(App.config.configFile, "*");
+                configWindow.Owner = this;
+                configWindow.ShowDialog();
                 // Configuration is reloaded after the modal editor closes, so edits take effect
                 // without a restart.
                 App.config.ReLoadConfig();
@@ -425,10 +425,10 @@ namespace KaraokeShell
                     e.Handled = true;
                     return;
                 }
-                XmlConfigEdit.MainWindow configWindows = new XmlConfigEdit.MainWindow();
-                configWindows.BuildConfigWindow(System.IO.Path.Combine(menu.Tag.ToString(), "Template.xml"), "*");
-                configWindows.Owner = this;
-                configWindows.ShowDialog();
+                XmlConfigEdit.MainWindow configWindow = new XmlConfigEdit.MainWindow();
+                configWindow.BuildConfigWindow(System.IO.Path.Combine(menu.Tag.ToString(), "Template.xml"), "*");
+                configWindow.Owner = this;
+                configWindow.ShowDialog();
             }
 
             private void MenuTemplateBrowse_Click(object sender, RoutedEventArgs e)
